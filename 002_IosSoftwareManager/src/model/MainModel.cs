@@ -1,0 +1,12 @@
+namespace IosSoftwareManager.model
+{
+    /// <summary>
+    /// Has no members beyond a parameterless constructor.
+    /// </summary>
+    public class MainModel
+    {
+        public MainModel()
+        {
+        }
+    }
+}
