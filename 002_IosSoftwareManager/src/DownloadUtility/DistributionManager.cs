@@ -5,7 +5,7 @@ using System.IO;
 using System.Threading;
 using System.Windows;
 using System.Windows.Threading;
-using IosSoftwareManager.models;
+using IosSoftwareManager.model;
 namespace IosSoftwareManager.DownloadUtility
 {
     /// <summary>

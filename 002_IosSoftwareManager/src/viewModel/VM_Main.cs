@@ -1614,7 +1614,7 @@ namespace IosSoftwareManager.viewModel
             {
                 try
                 {
-                    DiskSpace = DriveInfoHelper.GetDiskFreeSpace(Pram.DmgPath);
+                    DiskSpace = (ulong)DriveInfoHelper.GetDiskFreeSpace(Pram.DmgPath);
                     DiskSpacePecentage = DriveInfoHelper.getDiskFreeSpacePercentage(Pram.DmgPath);
                 }catch(Exception ea)
                 {
