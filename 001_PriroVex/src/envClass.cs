@@ -12,6 +12,7 @@ using System.Configuration.Install;
 using Microsoft.Win32;
 using System.Web.Script.Serialization;
 using System.Collections.Specialized;
+using IosSoftwareManager.model;
 
 namespace PriroVex
 {

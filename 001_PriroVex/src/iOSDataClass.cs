@@ -9,6 +9,7 @@ using System.Net;
 using System.Web.Script.Serialization;
 using Microsoft.Win32;
 using System.Collections.Specialized;
+using IosSoftwareManager.model;
 
 
 namespace PriroVex

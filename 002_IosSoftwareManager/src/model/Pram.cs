@@ -79,6 +79,7 @@ namespace IosSoftwareManager.model
                     enviromentPath = @"C:\ProgramData\Fentelix\CMC\";
                 }
             }
+            getConfigPath();
              DmgPath = Path.Combine(enviromentPath, @"PST\Apple\Common\dmg");
             var iOSFileINIPath = Path.Combine(Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName), "ipsw.ini");
             // Precedence: a false SaveDMGToDefaultFolder uses LocalIpswPath from ipsw.ini.
@@ -120,8 +121,7 @@ namespace IosSoftwareManager.model
         }
         public static bool IsUseDifferentPath()
         {
-            // Reads from configPath as it stands, which is the fixed default unless getConfigPath
-            // has run.
+            // Reads from configPath, which Init points at config.ini in enviromentPath.
             string ret = ReadString("dmg", "usedifferentpath", "false", configPath);
             bool getBool = false;
             // bool.TryParse ignores case. Unparseable text yields false even though the

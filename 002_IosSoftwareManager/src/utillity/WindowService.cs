@@ -26,6 +26,7 @@ namespace IosSoftwareManager.utillity
         private Window _owner;
         private Window_ImportFiles winImport;
         private Window_CopyToDistribution winCopy;
+        private Window_BatchCopier winBatch;
 
         public WindowService(Window owner)
         {
@@ -151,7 +152,7 @@ namespace IosSoftwareManager.utillity
             // adds them again, so they fire once per earlier call.
             viewModel.closeEvent += delegate ()
             {
-                winCopy.Close();
+                winCopy.DialogResult = true;
             };
             viewModel.SettingEvent += delegate ()
             {
@@ -223,12 +224,7 @@ namespace IosSoftwareManager.utillity
             var form = new Window_BatchCopier();
             form.Owner = _owner;
             form.DataContext = viewModel;
-            // The close action is set only the first time. A reused view model keeps closing the
-            // first window it was given.
-            if(viewModel.CloseAction == null)
-            {
-                viewModel.CloseAction = form.Close;
-            }
+            winBatch = form;
 
             var res = form.ShowDialog();
             if (res.Value)
@@ -244,12 +240,11 @@ namespace IosSoftwareManager.utillity
         }
         public void CloseBatchCopier(Object viewModel)
         {
-            // Creates a new window whose DataContext is never assigned, so the comparison holds
-            // only for a null viewModel.
-            var window = new Window_BatchCopier();
-            if(window.DataContext == viewModel)
+            // Closes the batch window shown for this view model as its OK.
+            if (winBatch != null && winBatch.DataContext == viewModel)
             {
-                window.Close();
+                winBatch.DialogResult = true;
+                winBatch = null;
             }
         }
 

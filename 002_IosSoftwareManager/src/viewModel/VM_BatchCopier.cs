@@ -113,7 +113,7 @@ namespace IosSoftwareManager.viewModel
         /// </summary>
         private void complete()
         {
-            CloseAction();
+            delegateClose?.Invoke();
         }
 
         /// <summary>
@@ -132,7 +132,6 @@ namespace IosSoftwareManager.viewModel
 
         public delegate void CloseEvent();
         public event CloseEvent delegateClose;
-        public Action CloseAction { get; set; }
 
         public event CloseEvent delegateCancelCopy;
         #endregion

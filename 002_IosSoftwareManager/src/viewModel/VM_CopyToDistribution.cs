@@ -89,10 +89,7 @@ namespace IosSoftwareManager.viewModel
         }
 
         private List<VM_ipswItem> _IpswItems = new List<VM_ipswItem>();
-        /// <summary>
-        /// The change notice uses the name "IpswItems", not this property's name.
-        /// </summary>
-        public List<VM_ipswItem> IpswItems_copyVM { get { return _IpswItems; } set { _IpswItems = value;NotifyPropertyChanged("IpswItems"); } }
+        public List<VM_ipswItem> IpswItems_copyVM { get { return _IpswItems; } set { _IpswItems = value;NotifyPropertyChanged("IpswItems_copyVM"); } }
         private long _iOsFilesSpace;
         public long IosFilesSpace
         {
@@ -451,7 +448,7 @@ namespace IosSoftwareManager.viewModel
                 else if (ReportStatus == model_downloadReport.reportStatus.noStatus || ReportStatus == model_downloadReport.reportStatus.UpToDate || ReportStatus == model_downloadReport.reportStatus.FileMissing)
                 {
                     
-                    if (ButtonText == "Complete")
+                    if (_buttonText == "Complete")
                     {
                         SettingEnable = Visibility.Hidden;
                     }
@@ -628,7 +625,7 @@ namespace IosSoftwareManager.viewModel
         public class MissingItem
         {
             
-            public string iconError = "../image/Icon - Fail.png";
+            public string iconError { get; } = "../image/Icon - Fail.png";
             public MissingItem(string _itemModel, string _itemFileName)
             {
                 itemModel = _itemModel;

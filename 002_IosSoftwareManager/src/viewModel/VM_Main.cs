@@ -127,6 +127,14 @@ namespace IosSoftwareManager.viewModel
                 return new RelayCommand(showManageLocalFiles, () => { return Get_IsMainWinNotDownloading(); });
             }
         }
+        public ICommand button_BatchCopier_click
+        {
+            get
+            {
+                // Like import, the batch copier is offered only on a distribution station that is idle.
+                return new RelayCommand(() => { showBatchCopier(_BatchCopier); }, () => { return Get_isDistributionManagerEnable(); });
+            }
+        }
 
 
         private string _homePath = "";
@@ -1628,6 +1636,7 @@ namespace IosSoftwareManager.viewModel
             {
                 DiskSpace = 0;
                 DiskSpacePecentage = 0;
+                showDMGPathNotAvailableAlert();
             }
         }
 
@@ -3490,6 +3499,10 @@ namespace IosSoftwareManager.viewModel
         void showBatchCopier(VM_BatchCopier vm)
         {
             IsShowMask = true;
+            // Handlers from an earlier opening are taken off first, so each fires once.
+            vm.delegateBatchDistribution -= Vm_delegateBatchDistribution;
+            vm.delegateClose -= Vm_delegateClose;
+            vm.delegateCancelCopy -= Vm_delegateCancelCopy;
             vm.delegateBatchDistribution += Vm_delegateBatchDistribution;
             vm.delegateClose += Vm_delegateClose;
             vm.delegateCancelCopy += Vm_delegateCancelCopy;

@@ -76,6 +76,11 @@ namespace IosSoftwareManager.view.customControl
         {
             var control = (MultiSelectComboBox)d;
             control.DisplayInControl();
+            // The new nodes take their ticks from SelectedItems, whichever binding updates first.
+            if (control.SelectedItems != null)
+            {
+                OnSelectedItemsChanged(d, e);
+            }
         }
         /// <summary>
         /// This only adds ticks. Nodes missing from the new dictionary keep their previous

@@ -67,6 +67,14 @@ namespace IosSoftwareManager.view.customControl
         }
 
         /// <summary>
+        /// Any filter combo closing its drop-down is passed on as this panel's UserControlClicked.
+        /// </summary>
+        private void MultiSelectComboBox_UserControlClicked(object sender, EventArgs e)
+        {
+            UserControlClicked?.Invoke(this, EventArgs.Empty);
+        }
+
+        /// <summary>
         /// The registered name "FilerSource" is the one bindings and XAML use; the field name does
         /// not matter. Changes flow back to the source by default.
         /// </summary>

@@ -541,7 +541,7 @@ namespace IosSoftwareManager.view.customControl
         {
             try
             {
-                // Tag carries the item's Name, so this matches the literal "Show All" item added
+                // Tag carries the item's Title, so this matches the literal "Show All" item added
                 // in CreateCategory.
                 if (((CheckBox)e.OriginalSource).Tag.ToString() == "Show All")
                 {
