@@ -48,6 +48,7 @@ namespace IosSoftwareManager.DownloadUtility
                     {
                         Thread.Sleep(1000);
                     }
+                    cancellationToken.ThrowIfCancellationRequested();
                     notifyUi(() => handleDownloadStart?.Invoke());
                 }
 
