@@ -21,7 +21,7 @@
 
 static pthread_mutex_t lock = PTHREAD_MUTEX_INITIALIZER;
 
-typedef struct { char *text; char **line; size_t n; const char *eol; } ini;
+typedef struct { char *text; size_t len; char **line; size_t n; const char *eol; } ini;
 
 static void ini_load(ini *f, const char *path)
 {
@@ -39,6 +39,7 @@ static void ini_load(ini *f, const char *path)
         f->text = malloc(1);
     }
     f->text[len] = 0;
+    f->len = len;
     f->eol = (len == 0 || strstr(f->text, "\r\n")) ? "\r\n" : "\n";
     f->line = malloc((len + 1) * sizeof(char *));
     f->n = 0;
@@ -105,7 +106,7 @@ static size_t lookup(const char *sec, const char *key, const char *def, const ch
 {
     ini f; size_t n = 0, s, e, i, kn, vn; const char *k, *v;
     ini_load(&f, path);
-    *res = malloc(strlen(f.text) + (def ? strlen(def) : 0) + 2);
+    *res = malloc(f.len + (def ? strlen(def) : 0) + 2);
     *list = 1;
     if (!sec) {
         for (i = 0; i < f.n; i++)
