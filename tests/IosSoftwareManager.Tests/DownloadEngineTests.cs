@@ -1,8 +1,10 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
 using IosSoftwareManager.DownloadUtility;
+using IosSoftwareManager.utillity;
 using Xunit;
 
 // DownloadIpswTask logs through ui_utillity.logIt and reports through the WPF dispatcher, so it
@@ -64,5 +66,16 @@ public class DownloadEngineTests
         Assert.Equal(1024f, task.Speed(2 * 1048576L, 2));    // VM_Main divides by 1024 for MB/s
         Assert.Equal(10, task.SecondsLeft(1024f, 10 * 1048576L));
         Assert.Equal(0, task.SecondsLeft(0f, 1048576L));     // a stalled second gives no estimate
+    }
+
+    // Job J7: the download time window may run past midnight, and both ends count.
+    [Fact]
+    public void TimeWindowWrapsPastMidnightAndIncludesItsEnds()
+    {
+        DateTime from = DateTime.Parse("22:00"), to = DateTime.Parse("06:00");
+        Assert.True(ui_utillity.isTimeBetween(DateTime.Parse("23:30"), from, to));
+        Assert.True(ui_utillity.isTimeBetween(DateTime.Parse("06:00"), from, to));
+        Assert.False(ui_utillity.isTimeBetween(DateTime.Parse("12:00"), from, to));
+        Assert.False(ui_utillity.isTimeBetween(DateTime.Parse("12:00"), DateTime.Parse("08:00"), DateTime.Parse("09:00")));
     }
 }

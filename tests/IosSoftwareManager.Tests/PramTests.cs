@@ -38,4 +38,25 @@ public class PramTests : IDisposable
         Assert.Equal("100", Pram.GetMaxBandwidth(path));
         Assert.Equal("", Pram.GetStation(path));
     }
+
+    // Job J9: the DMG folder follows usedifferentpath/dmgfolder in %APSTHOME%\config.ini.
+    [Fact]
+    public void InitTakesTheDmgFolderFromConfigIniUnderApstHome()
+    {
+        string dmgFolder = Path.Combine(dir, "dmgs");
+        File.WriteAllText(Path.Combine(dir, "config.ini"), "[dmg]\r\nusedifferentpath=True\r\ndmgfolder=" + dmgFolder + "\r\n");
+        string apstHome = Environment.GetEnvironmentVariable("APSTHOME");
+        Environment.SetEnvironmentVariable("APSTHOME", dir);
+        try
+        {
+            Pram.Init();
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("APSTHOME", apstHome);
+        }
+
+        Assert.Equal(dmgFolder, Pram.DmgPath);
+        Assert.True(Directory.Exists(dmgFolder));
+    }
 }
