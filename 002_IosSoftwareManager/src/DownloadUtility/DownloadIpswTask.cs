@@ -105,6 +105,12 @@ namespace IosSoftwareManager.DownloadUtility
             {
                 tempFileSize = getFileSize(temp);
             }
+            // A temp that already holds every byte (stopped just before its rename) is only renamed.
+            if (tempFileSize > 0 && tempFileSize == (long)mSize)
+            {
+                renameFile(temp, destination);
+                return;
+            }
 
             if (url.ToLower().StartsWith("https"))
             {

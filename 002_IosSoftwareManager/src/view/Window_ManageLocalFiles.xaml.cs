@@ -1,3 +1,5 @@
+using IosSoftwareManager.viewModel;
+using System.ComponentModel;
 using System.Windows;
 
 namespace IosSoftwareManager.view
@@ -20,6 +22,18 @@ namespace IosSoftwareManager.view
         private void btnCancel_Click(object sender, RoutedEventArgs e)
         {
             this.DialogResult = false;
+        }
+
+        /// <summary>
+        /// With the Cancel button hidden the title-bar close is refused too, so only OK ends the
+        /// dialog and a location is always chosen.
+        /// </summary>
+        private void Window_Closing(object sender, CancelEventArgs e)
+        {
+            if (DialogResult != true && !(DataContext as VM_ManageLocalFiles).ShowCancelButton)
+            {
+                e.Cancel = true;
+            }
         }
     }
 }

@@ -73,7 +73,7 @@ namespace IosSoftwareManager.view.customControl
             DataContext = vM_Copy;
         }
         /// <summary>
-        /// Builds one row per entry whose state is noDownload or outDate; other states get no row.
+        /// Builds one row per entry whose state is downloaded or outDate; other states get no row.
         /// Every file found on disk is added to the row's file list. A row starts ticked when at
         /// least one of three file sets (current dmg, latest dmg, ini-listed files) is complete and
         /// present in ShowList.
@@ -87,7 +87,7 @@ namespace IosSoftwareManager.view.customControl
             int Num = 0;
             foreach (VM_ipswItem item in ipswList)
             {
-                if ((item.States_check == states_check.noDownload) || (item.States_check == states_check.outDate))
+                if ((item.States_check == states_check.downloaded) || (item.States_check == states_check.outDate))
                 {
                     copyfiles_item copyfilesItem = new copyfiles_item(item.CatagoryLanguage, item.ModelGroup, item.Version);
                     bool DMG = false;
