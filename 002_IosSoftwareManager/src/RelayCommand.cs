@@ -1,30 +1,12 @@
 using System;
-using System.Windows.Input;
 
-public class RelayCommand : ICommand
+/// <summary>
+/// RelayCommand2 for an action without a parameter; re-queried through CommandManager the same way.
+/// </summary>
+public class RelayCommand : RelayCommand2
 {
-    private readonly Action _execute;
-    private readonly Func<bool> _canExecute;
-
     public RelayCommand(Action execute, Func<bool> canExecute)
+        : base(parameter => execute(), canExecute)
     {
-        this._execute = execute;
-        this._canExecute = canExecute;
-    }
-
-    public bool CanExecute(object parameter)
-    {
-        return this._canExecute == null || this._canExecute();
-    }
-
-    public event EventHandler CanExecuteChanged
-    {
-        add { if (this._canExecute != null) { CommandManager.RequerySuggested += value; } }
-        remove { if (this._canExecute != null) { CommandManager.RequerySuggested -= value; } }
-    }
-
-    public void Execute(object parameter)
-    {
-        this._execute();
     }
 }
