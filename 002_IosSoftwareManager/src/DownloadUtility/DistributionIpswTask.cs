@@ -11,15 +11,16 @@ using IosSoftwareManager.model;
 namespace IosSoftwareManager.DownloadUtility
 {
     /// <summary>
-    /// Copies the listed dmg files and the first listed ipsw into ".temp" files so an interrupted
-    /// copy can resume. The temps are renamed to final names only when all of them exist and their
-    /// sizes add up to the source sizes.
+    /// Copies the listed dmg and ipsw files into ".temp" files so an interrupted copy can resume.
+    /// The temps are renamed to final names only when all of them exist and their sizes add up to
+    /// the source sizes.
     /// </summary>
     public class DistributionIpswTask : IpswTask
     {
         private const string TEMP = ".temp";
         private List<string> mIpsw;
         private List<string> mDmg;
+        private int mLastPercentage;
 
         public DistributionIpswTask(List<string> ipsw, List<string> dmg, string sourceDirectory, string destinationDirectory, bool onHoldIfLOTRunning)
         {
@@ -60,15 +61,18 @@ namespace IosSoftwareManager.DownloadUtility
             List<string> sourceDmgList = new List<string>();
             List<string> destinationDmgList = new List<string>();
             long totalDmgFileSize = 0;
-            // mIpsw must hold at least one name, or indexing [0] throws.
-            long ipswFileSize = getFileSize(sourceIpswList[0]);
+            long ipswFileSize = 0;
+            for (int i = 0; i < sourceIpswList.Count; ++i)
+            {
+                ipswFileSize += getFileSize(sourceIpswList[i]);
+            }
             for (int i = 0; i < mDmg.Count; ++i)
             {
                 totalDmgFileSize += getFileSize(Path.Combine(sourceDirectory, mDmg[i]));
             }
-            // The overall percentage counts only the first ipsw. The dmgs fill the bar first.
-            // Example: dmgs of 3 GB and 1 GB plus a 6 GB ipsw give 10 GB, so the ipsw starts at
-            // 40%.
+            // The overall percentage counts every listed file. The dmgs fill the bar first, then the
+            // ipsw files in turn. Example: dmgs of 3 GB and 1 GB plus a 6 GB ipsw give 10 GB, so
+            // the ipsw starts at 40%.
             long totalSize = totalDmgFileSize + ipswFileSize;
 
             List<string> destinationDmgTempList = new List<string>();
@@ -80,7 +84,10 @@ namespace IosSoftwareManager.DownloadUtility
             }
 
             List<string> destinationIpswTempList = new List<string>();
-            destinationIpswTempList.Add(destinationIpswList[0] + TEMP);
+            for (int i = 0; i < destinationIpswList.Count; ++i)
+            {
+                destinationIpswTempList.Add(destinationIpswList[i] + TEMP);
+            }
 
             bool isIpswExisted = true;
             for (int i = 0; i < mIpsw.Count; ++i)
@@ -122,14 +129,19 @@ namespace IosSoftwareManager.DownloadUtility
             try
             {
                 long totalDoneSize = 0;
+                mLastPercentage = 0;
                 for (int i = 0; i < mDmg.Count; ++i)
                 {
-                    // doneFileSize is the bytes of earlier dmgs, so the percentage continues from
+                    // doneFileSize is the bytes of earlier files, so the percentage continues from
                     // where the previous file stopped.
                     copyFile(sourceDmgList[i], destinationDmgList[i], totalDoneSize, totalSize, cancellationToken);
                     totalDoneSize += getFileSize(sourceDmgList[i]);
                 }
-                copyFile(sourceIpswList[0], destinationIpswList[0], totalDmgFileSize, totalSize, cancellationToken);
+                for (int i = 0; i < sourceIpswList.Count; ++i)
+                {
+                    copyFile(sourceIpswList[i], destinationIpswList[i], totalDoneSize, totalSize, cancellationToken);
+                    totalDoneSize += getFileSize(sourceIpswList[i]);
+                }
             }
             catch (Exception e)
             {
@@ -138,38 +150,44 @@ namespace IosSoftwareManager.DownloadUtility
             }
 
             bool tempExisted = true;
-            if (!isFileExisted(destinationIpswTempList[0]))
+            foreach (string temp in destinationIpswTempList.Concat(destinationDmgTempList))
             {
-                tempExisted = false;
-            }
-            else
-            {
-                for (int i = 0; i < destinationDmgTempList.Count; ++i)
+                if (!isFileExisted(temp))
                 {
-                    if (!isFileExisted(destinationDmgTempList[i]))
-                    {
-                        tempExisted = false;
-                        break;
-                    }
+                    tempExisted = false;
+                    break;
                 }
             }
 
             if (tempExisted)
             {
-                long tempIpswSize = getFileSize(destinationIpswTempList[0]);
+                long tempIpswSize = 0;
+                for (int i = 0; i < destinationIpswTempList.Count; ++i)
+                {
+                    tempIpswSize += getFileSize(destinationIpswTempList[i]);
+                }
                 long tempDmgSize = 0;
                 for (int i = 0; i < destinationDmgTempList.Count; ++i)
                 {
                     tempDmgSize += getFileSize(destinationDmgTempList[i]);
                 }
-                // Only the summed dmg size is compared, not each file. Any missing or short temp
-                // leaves every temp unrenamed for a later run.
+                // Only the summed dmg and ipsw sizes are compared, not each file. Any missing or short
+                // temp leaves every temp unrenamed for a later run.
                 if (tempDmgSize == totalDmgFileSize && tempIpswSize == ipswFileSize)
                 {
-                    renameFile(destinationIpswTempList[0], destinationIpswList[0]);
+                    for (int i = 0; i < destinationIpswTempList.Count; ++i)
+                    {
+                        renameFile(destinationIpswTempList[i], destinationIpswList[i]);
+                    }
                     for (int i = 0; i < destinationDmgTempList.Count; ++i)
                     {
                         renameFile(destinationDmgTempList[i], destinationDmgList[i]);
+                    }
+                    // Temps that were already complete are copied no further, so the copy never
+                    // sent 100. VM_Main completes the item only on 100.
+                    if (mLastPercentage < 100)
+                    {
+                        notifyUiProgressChanged(100);
                     }
                 }
             }
@@ -316,6 +334,7 @@ namespace IosSoftwareManager.DownloadUtility
                     totalDone += bytesRead;
                     int percentage = getDownloadPercentage(doneFileSize + totalDone, totalSize);
                     notifyUiProgressChanged(percentage);
+                    mLastPercentage = percentage;
                     // Cancellation is checked after each write, so at most one 4 MB chunk is
                     // written after a request.
                     if (cancellationToken.IsCancellationRequested)

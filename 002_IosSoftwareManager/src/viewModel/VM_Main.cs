@@ -1642,9 +1642,9 @@ namespace IosSoftwareManager.viewModel
 
         void showDMGPathNotAvailableAlert()
         {
-            // Asks only when startup is done, nothing is downloading or importing, and no such
-            // dialog is already open. Confirming quits the app.
-            if (_initFinish & !_isMainWinDownloading && !IsDoingImportFile && _downloadDestinationAlert == null)
+            // Asks only when startup is done, nothing is downloading or importing, Manage Local
+            // Files is not open, and no such dialog is already open. Confirming quits the app.
+            if (_initFinish & !_isMainWinDownloading && !IsDoingImportFile && !IsChangingSetting && _downloadDestinationAlert == null)
             {
                 _downloadDestinationAlert = new DownloadDestinationAlert(Pram.DmgPath);
                 if (_downloadDestinationAlert.ShowDialog().Value)
