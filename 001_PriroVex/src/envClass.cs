@@ -142,7 +142,7 @@ namespace PriroVex
                 string proxy_conf = Path.Combine(_argMap["workdir"], "IOSFileSync.exe");
                 if (File.Exists(proxy_conf))
                 {
-                    Process proc = new Process { StartInfo = { FileName = proxy_conf } };
+                    using Process proc = new Process { StartInfo = { FileName = proxy_conf } };
                     // With no FDConfigServer, the tool gets "-queryiosfile " and no URL.
                     proc.StartInfo.Arguments = string.Format("-queryiosfile {0}", string.IsNullOrEmpty(config_url) ? "" : config_url);
                     proc.StartInfo.WorkingDirectory = _argMap["workdir"];
@@ -211,7 +211,7 @@ namespace PriroVex
             string curl_exe = Path.Combine(ms_workingdir, "curl.exe");
             if (File.Exists(curl_exe))
             {
-                Process curlPR = new Process();
+                using Process curlPR = new Process();
                 curlPR.StartInfo.FileName = curl_exe;
 
                 bool useproxy = false;
@@ -335,12 +335,14 @@ namespace PriroVex
             {
                 // In Win32_Process, Handle holds the process id as a string. Only the first row is
                 // used.
-                ManagementObjectSearcher commandLineSearcher = new ManagementObjectSearcher(
+                using ManagementObjectSearcher commandLineSearcher = new ManagementObjectSearcher(
                   string.Format(
                     "select CommandLine from Win32_Process where Handle='{0}'", pid));
-                foreach (ManagementObject commandLineObject in commandLineSearcher.Get())
+                using ManagementObjectCollection commandLines = commandLineSearcher.Get();
+                foreach (ManagementObject commandLineObject in commandLines)
                 {
                     commandLine = commandLineObject["CommandLine"] as string;
+                    commandLineObject.Dispose();
                     break;
                 }
             }
@@ -400,7 +402,7 @@ namespace PriroVex
             string curl_exe = Path.Combine(ms_workingdir, "curl.exe");
             if (File.Exists(curl_exe))
             {
-                Process curlPR = new Process();
+                using Process curlPR = new Process();
                 curlPR.StartInfo.FileName = curl_exe;
 
                 bool useproxy = false;

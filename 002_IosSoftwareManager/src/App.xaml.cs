@@ -104,10 +104,17 @@ namespace IosSoftwareManager
                     {
                         FileInfo file = new FileInfo(filePath);
                         // Every file in the folder is deleted after 30 days by last write time,
-                        // not only download logs.
+                        // not only download logs. A file that can't be deleted is tried again on
+                        // the next run, and the rest are still checked.
                         if (file.LastWriteTime < DateTime.Now.AddDays(-30))
                         {
-                            file.Delete();
+                            try
+                            {
+                                file.Delete();
+                            }
+                            catch (System.Exception)
+                            {
+                            }
                         }
                     }
                 }
@@ -141,8 +148,9 @@ namespace IosSoftwareManager
         {
             try
             {
-                ManagementObjectSearcher query = new ManagementObjectSearcher("Select * From Win32_Process Where ProcessID = " + processId.ToString());
-                foreach (ManagementObject mo in query.Get())
+                using ManagementObjectSearcher query = new ManagementObjectSearcher("Select * From Win32_Process Where ProcessID = " + processId.ToString());
+                using ManagementObjectCollection processes = query.Get();
+                foreach (ManagementObject mo in processes)
                 {
                     String[] arrInput = new String[2] { string.Empty, string.Empty };
                     // GetOwner returns 0 on success and fills [0] with the user and [1] with the

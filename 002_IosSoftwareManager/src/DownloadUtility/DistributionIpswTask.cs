@@ -34,8 +34,8 @@ namespace IosSoftwareManager.DownloadUtility
 
         protected override void startDownloadTask(string sourceDirectory, string destinationDirectory, CancellationToken cancellationToken)
         {
-            // Polls once per second while isLOTRunning reports true. A cancellation request also
-            // ends the wait.
+            // Polls once per second while isLOTRunning reports true. A cancellation request ends
+            // the task before any file is touched.
             if(mOnHoldIfLOTRunning){
                 while (true)
                 {
@@ -46,7 +46,7 @@ namespace IosSoftwareManager.DownloadUtility
                         }
                         Thread.Sleep(1000);
                     }else{ 
-                        break;
+                        return;
                     }
                 }
             }
@@ -116,7 +116,7 @@ namespace IosSoftwareManager.DownloadUtility
                 {
                     existedFiles += mDmg[i] + ", ";
                 }
-                logIt(existedFiles + mIpsw + " are existed");
+                logIt(existedFiles + string.Join(", ", mIpsw) + " are existed");
                 notifyUiProgressChanged(100);
                 return;
             }
@@ -250,6 +250,7 @@ namespace IosSoftwareManager.DownloadUtility
             catch (IOException e)
             {
                 printExpetion(e);
+                notifyUiErrorOccured(new FileInfo(source).Name);
                 throw new IOException();
             }
 
@@ -315,8 +316,7 @@ namespace IosSoftwareManager.DownloadUtility
                     if (currentTime - prevCalculateEstimatedTime >= calculateTimeUnit)
                     {
                         int duration = (int)(currentTime - prevCalculateEstimatedTime);
-                        // duration / 1000 is integer division. Example: 1850 ms becomes 1 second.
-                        float speed = getDownloadSpeed(estimectedRecentDone, duration / 1000);
+                        float speed = getDownloadSpeed(estimectedRecentDone, duration / 1000f);
                         notifyUiDownloadSpeedChanged(speed);
                         estimectedRecentDone = 0;
 

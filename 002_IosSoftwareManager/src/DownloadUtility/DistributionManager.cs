@@ -216,7 +216,7 @@ namespace IosSoftwareManager.DownloadUtility
                         if (currentTime - prevCalculateEstimatedTime >= calculateTimeUnit)
                         {
                             int duration = (int)(currentTime - prevCalculateEstimatedTime);
-                            float speed = getDownloadSpeed(bytesEstimectedRecentDone, duration / 1000);
+                            float speed = getDownloadSpeed(bytesEstimectedRecentDone, duration / 1000f);
                             notifyUiDownloadSpeedChanged(speed);
                             bytesEstimectedRecentDone = 0;
 
@@ -261,6 +261,9 @@ namespace IosSoftwareManager.DownloadUtility
                         {
                             fsWrite.Close();
                         }
+                        // Closed streams are let go, so a failure on a later file closes only its own.
+                        fsRead = null;
+                        fsWrite = null;
 
                         // remove the file which is copied
                         mIncompleteFiles.RemoveAt(mIncompleteFiles.Count - 1);

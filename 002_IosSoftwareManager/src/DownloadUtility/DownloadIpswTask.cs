@@ -174,7 +174,7 @@ namespace IosSoftwareManager.DownloadUtility
                         if (currentTime - prevCalculateEstimatedTime >= calculateTimeUnit)
                         {
                             int duration = (int)(currentTime - prevCalculateEstimatedTime);
-                            float speed = getDownloadSpeed(estimectedRecentDone, duration / 1000);
+                            float speed = getDownloadSpeed(estimectedRecentDone, duration / 1000f);
                             notifyUiDownloadSpeedChanged(speed);
                             estimectedRecentDone = 0;
 

@@ -97,9 +97,9 @@ namespace IosSoftwareManager.DownloadUtility
         }
 
         /// <summary>
-        /// KB per second. Example: 2097152 bytes in 2 s give 1024.
+        /// KB per second. Example: 2097152 bytes in 2 s give 1024, and in 1.6 s give 1280.
         /// </summary>
-        protected float getDownloadSpeed(long bytes, int sec)
+        protected float getDownloadSpeed(long bytes, float sec)
         {
             return (float)bytes / 1024 / sec;
         }

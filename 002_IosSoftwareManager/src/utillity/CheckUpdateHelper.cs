@@ -74,7 +74,7 @@ namespace IosSoftwareManager.utillity
                                 string fdServer = "https://updates.example/api";
                                 var url = $"{fdServer}/{_bucketName}/{serverInfo.Item2}/binary";
 
-                                ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12 | SecurityProtocolType.Tls;
+                                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
 
                                 var credentialCache = new NetworkCredential("<username>", "<password>");
                                 wc.Credentials = credentialCache;
@@ -96,6 +96,7 @@ namespace IosSoftwareManager.utillity
                                                 if (EventWaitHandle.TryOpenExisting(@"Global\FD_IPSW_DOWNLOADER_NEW_UPDATE", out var handle))
                                                 {
                                                     handle?.Set();
+                                                    handle?.Dispose();
                                                 }
                                             }
                                             catch (Exception)

@@ -176,7 +176,7 @@ namespace IosSoftwareManager.utillity
                 //filter out
                 List<string> flatList = onsale_fileListToKeep.Values.SelectMany(x => x).ToList();
                 List<string> flatList2 = flatList.Distinct().ToList();
-                localDownloadedFileList = localDownloadedFileList.Except(flatList2).ToList();//the items in localDownloadedFileList but not in flatList2
+                localDownloadedFileList = localDownloadedFileList.Except(flatList2, StringComparer.OrdinalIgnoreCase).ToList();//the items in localDownloadedFileList but not in flatList2, by file name in any case
 
                 foreach (string file in localDownloadedFileList.Distinct())
                 {

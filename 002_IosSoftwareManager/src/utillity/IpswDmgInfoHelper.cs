@@ -28,10 +28,9 @@ namespace IosSoftwareManager.utillity
 
                 string sFilter = JsonConvert.SerializeObject(filter, Formatting.None);
 
-                // The filter is compact JSON placed in the query string without URL encoding. An
-                // empty response makes JObject.Parse throw, which lands in the catch as "not
-                // found".
-                string result = ui_utillity.fetchDataFromUrl(string.Format("https://data.example/cmc/{0}?filter={1}", _bucketName, sFilter), SERVER_USERNAME, SERVER_PASSWORD);
+                // The filter is compact JSON, URL-encoded into the query string. An empty response
+                // makes JObject.Parse throw, which lands in the catch as "not found".
+                string result = ui_utillity.fetchDataFromUrl(string.Format("https://data.example/cmc/{0}?filter={1}", _bucketName, Uri.EscapeDataString(sFilter)), SERVER_USERNAME, SERVER_PASSWORD);
                 JObject job = JObject.Parse(result);
 
                 // "_returned" is the record count reported by the service. Only the first embedded

@@ -112,7 +112,7 @@ namespace IosSoftwareManager.utillity
 				}
 				if (response != null)
 				{
-					StreamReader reader = new StreamReader(response.GetResponseStream());
+					using StreamReader reader = new StreamReader(response.GetResponseStream());
 					ResponseText.Length = 0;
 					string line;
 					while ((line = reader.ReadLine()) != null)
@@ -144,14 +144,14 @@ namespace IosSoftwareManager.utillity
 			string Filetrailer = GetFiletrailer();
 			FileInfo fileInfo = new FileInfo(filename);
 
-			// ContentLength adds character counts to the file's byte length. This matches only
-			// while fields and file name are ASCII, because WriteString encodes as ASCII.
-			coRequest.ContentLength = Formfields.Length + Fileheader.Length +
-			  Filetrailer.Length + fileInfo.Length;
+			// ContentLength adds the UTF-8 byte counts that WriteString writes to the file's byte
+			// length.
+			coRequest.ContentLength = Encoding.UTF8.GetByteCount(Formfields) + Encoding.UTF8.GetByteCount(Fileheader) +
+			  Encoding.UTF8.GetByteCount(Filetrailer) + fileInfo.Length;
 
 			// Order matters: fields, then the file header, then the raw bytes, then the trailer.
 			// The response is read before the stream is closed.
-			Stream stream = GetStream();
+			using Stream stream = GetStream();
 			WriteString(stream, Formfields);
 			WriteString(stream, Fileheader);
 			WriteFile(stream, filename);
@@ -162,7 +162,7 @@ namespace IosSoftwareManager.utillity
 		}
 		public void WriteString(Stream stream, string str)
 		{
-			byte[] bytes = Encoding.ASCII.GetBytes(str);
+			byte[] bytes = Encoding.UTF8.GetBytes(str);
 			stream.Write(bytes, 0, bytes.Length);
 		}
 		public string GetFormfields()

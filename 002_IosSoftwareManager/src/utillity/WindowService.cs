@@ -148,13 +148,13 @@ namespace IosSoftwareManager.utillity
             winCopy = new Window_CopyToDistribution();
             winCopy.Owner = _owner;
             winCopy.DataContext = viewModel;
-            // These handlers attach to the view model on every call. Reusing the same view model
-            // adds them again, so they fire once per earlier call.
-            viewModel.closeEvent += delegate ()
+            // These handlers replace any that an earlier call attached to the same view model, so
+            // each fires once and only for this window.
+            viewModel.closeEvent = delegate ()
             {
                 winCopy.DialogResult = true;
             };
-            viewModel.SettingEvent += delegate ()
+            viewModel.SettingEvent = delegate ()
             {
                 ui_utillity.logIt("[DoSetting] --");
                 // ShowList is captured by the closures, so saved selections carry into later
@@ -181,7 +181,7 @@ namespace IosSoftwareManager.utillity
             viewModel.IpswItems_copyVM = ipswList;
             viewModel.ReportStatus = model.model_downloadReport.reportStatus.noStatus;
             viewModel.PathDistribution = "";
-            viewModel.colorChange += delegate (string hex)
+            viewModel.colorChange = delegate (string hex)
             {
                 winCopy.ProgressColor(hex);
             };

@@ -95,7 +95,7 @@ namespace IosSoftwareManager.utillity
         {
             try
             {
-                Ping ping = new Ping();
+                using Ping ping = new Ping();
 
                 string host = "google.com";
 
@@ -229,8 +229,9 @@ namespace IosSoftwareManager.utillity
             {
                 logIt("reportCrashLog");
 
-                // The result is computed but never used by the code below.
-                string infoFileName = Path.Combine(Environment.GetEnvironmentVariable("APSTHOME"), "workstationInfo.ini");
+                // The result is computed but never used by the code below; an unset APSTHOME counts
+                // as an empty folder.
+                string infoFileName = Path.Combine(Environment.GetEnvironmentVariable("APSTHOME") ?? "", "workstationInfo.ini");
 
                 JObject crashInfo = new JObject(
                     new JProperty("Exception", exception.ToString()),
@@ -250,8 +251,16 @@ namespace IosSoftwareManager.utillity
                     string tmpFile = GetUniqueFilePath();
                     File.Copy(System.Windows.Application.Current.Properties["log"].ToString(), tmpFile,true);
 
-                    form.SendFile(tmpFile, "YOUR_USERNAME", "YOUR_PASSWORD");
-                    string file = form.ResponseText.ToString();
+                    try
+                    {
+                        form.SendFile(tmpFile, "YOUR_USERNAME", "YOUR_PASSWORD");
+                        string file = form.ResponseText.ToString();
+                    }
+                    finally
+                    {
+                        // The copy is only for the upload, sent or not.
+                        File.Delete(tmpFile);
+                    }
                 }
 
 
@@ -277,6 +286,7 @@ namespace IosSoftwareManager.utillity
                 if(EventWaitHandle.TryOpenExisting(@"Global\FD_IPSW_DOWNLOADER_SHOW",out ewh))
                 {
                     ewh?.Set();
+                    ewh?.Dispose();
                 }
             }
             catch(Exception)
@@ -394,19 +404,19 @@ namespace IosSoftwareManager.utillity
 
                 byte[] btBodys = Encoding.UTF8.GetBytes(postData);
                 httpWebRequest.ContentLength = btBodys.Length;
-                Stream stream = httpWebRequest.GetRequestStream();
+                using Stream stream = httpWebRequest.GetRequestStream();
                 stream.Write(btBodys, 0, btBodys.Length);
                 stream.Close();
 
 
-                HttpWebResponse httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse();
+                using HttpWebResponse httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse();
                 ui_utillity.logIt(string.Format("HttpPostRequest url:{0}, StatusCode:{1}", url,httpWebResponse.StatusCode));
 
 
                 if (HttpStatusCode.OK == httpWebResponse.StatusCode)
                 {
-                    Stream responseStream = httpWebResponse.GetResponseStream();
-                    StreamReader streamReader = new StreamReader(responseStream, Encoding.UTF8);
+                    using Stream responseStream = httpWebResponse.GetResponseStream();
+                    using StreamReader streamReader = new StreamReader(responseStream, Encoding.UTF8);
                     result = streamReader.ReadToEnd();
                     streamReader.Close();
                     responseStream.Close();

@@ -149,10 +149,9 @@ namespace IosSoftwareManager.viewModel
             set 
             {
                 _remainTime = value;
-                // TimeSpan.Hours wraps at 24, so 90000 seconds (25 h) shows as "01:00:00"; days
-                // are dropped.
+                // Whole hours include the days, so 90000 seconds (25 h) shows as "25:00:00".
                 var ts = TimeSpan.FromSeconds(value);
-                string info = string.Format("{0:D2}:{1:D2}:{2:D2}", ts.Hours, ts.Minutes, ts.Seconds);
+                string info = string.Format("{0:D2}:{1:D2}:{2:D2}", (int)ts.TotalHours, ts.Minutes, ts.Seconds);
                 RemainTime_display = info;
             }
         }
@@ -423,11 +422,11 @@ namespace IosSoftwareManager.viewModel
                 second = (string)Application.Current.TryFindResource("seconds") ?? "seconds";
 
                 // At an hour or more, seconds are dropped, e.g. 3725 s shows as "01 hours 02
-                // minutes". Days are lost here as well, because Hours wraps at 24.
-                if (ts.Hours > 0)
+                // minutes". Days count as hours, e.g. 90000 s shows as "25 hours 00 minutes".
+                if (ts.TotalHours >= 1)
                 {
                     EstimateTime_display =
-                    string.Format("{0:D2} " + hour + " {1:D2} " + minute, ts.Hours, ts.Minutes);
+                    string.Format("{0:D2} " + hour + " {1:D2} " + minute, (int)ts.TotalHours, ts.Minutes);
                     return;
                 }
                 else if (ts.Hours < 1 && ts.Minutes < 60)

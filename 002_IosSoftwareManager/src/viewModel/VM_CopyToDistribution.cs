@@ -64,8 +64,7 @@ namespace IosSoftwareManager.viewModel
         {
             get { return _pathDistribution; }
             // Setting the path also refreshes AvaliableSpace, which in turn sets WindowInfo. An
-            // empty path stores -1, the "no target" marker. Any error while reading the drive is
-            // ignored, and the space from before is kept.
+            // empty path, or one whose drive can't be read, stores -1, the "no target" marker.
             set
             {
                 _pathDistribution = value;
@@ -82,7 +81,7 @@ namespace IosSoftwareManager.viewModel
                 }
                 catch (Exception  e)
                 {
-
+                    AvaliableSpace = -1;
                 }
                 NotifyPropertyChanged("PathDistribution");
             }
@@ -149,8 +148,8 @@ namespace IosSoftwareManager.viewModel
             }
             // Value is in seconds. From one hour upward only hours and minutes are shown, e.g.
             // 3725 s gives "01 hours 02 minutes"; below an hour it gives minutes and seconds, e.g.
-            // 125 s gives "02 minutes 05 seconds". Unit words come from the application resources,
-            // with English as the fallback.
+            // 125 s gives "02 minutes 05 seconds". Days count as hours. Unit words come from the
+            // application resources, with English as the fallback.
             set
             {
                 _estimateTime = value;
@@ -160,10 +159,10 @@ namespace IosSoftwareManager.viewModel
                 string minutes = (string)System.Windows.Application.Current.TryFindResource("minutes") ?? "minutes";
                 string seconds = (string)System.Windows.Application.Current.TryFindResource("seconds") ?? "seconds";
 
-                if (t.Hours > 0)
+                if (t.TotalHours >= 1)
                 {
                     
-                    EstimateTime_display = string.Format("{0:D2} " + hours + " {1:D2} " + minutes, t.Hours, t.Minutes);
+                    EstimateTime_display = string.Format("{0:D2} " + hours + " {1:D2} " + minutes, (int)t.TotalHours, t.Minutes);
                 }
                 else if (t.Hours < 1 && t.Minutes < 60)
                 {
@@ -283,12 +282,12 @@ namespace IosSoftwareManager.viewModel
             {
                 return _remainTime;
             }
-            // Formats seconds as hh:mm:ss, e.g. 3725 gives 01:02:05. Whole days are not shown.
+            // Formats seconds as hh:mm:ss, e.g. 3725 gives 01:02:05. Days count as hours.
             set
             {
                 _remainTime = value;
                 TimeSpan t = TimeSpan.FromSeconds(value);
-                RemainTime_display = string.Format("{0:D2}:{1:D2}:{2:D2}", t.Hours, t.Minutes, t.Seconds);
+                RemainTime_display = string.Format("{0:D2}:{1:D2}:{2:D2}", (int)t.TotalHours, t.Minutes, t.Seconds);
             }
         }
 
@@ -488,7 +487,7 @@ namespace IosSoftwareManager.viewModel
                 pathString = d.Name;
             }
 
-            var dialog = new FolderBrowserDialog();
+            using var dialog = new FolderBrowserDialog();
             dialog.SelectedPath = pathString;
             if (dialog.ShowDialog() == DialogResult.OK)
             {

@@ -80,7 +80,7 @@ namespace IosSoftwareManager.viewModel
                 pathString = d.Name;
             }
 
-            var dialog = new FolderBrowserDialog();
+            using var dialog = new FolderBrowserDialog();
             dialog.SelectedPath = pathString;
             if (dialog.ShowDialog() == DialogResult.OK)
             {

@@ -621,10 +621,11 @@ namespace IosSoftwareManager.viewModel
             {
                 // Each remaining item's estimate is its size in MB divided by the total speed in
                 // MB/s. For example, 6,442,450,944 bytes is 6144 MB, and at 12 MB/s that is 512 s.
+                // While nothing moves there is no estimate (0).
                 long estimatedSec = 0;
                 foreach (VM_ipswItem item in List_RemainFiles)
                 {
-                    item.EstimatedTime = (long)((item.Size / 1024.0 / 1024.0) / TotalDownloadSpeed);
+                    item.EstimatedTime = TotalDownloadSpeed > 0 ? (long)((item.Size / 1024.0 / 1024.0) / TotalDownloadSpeed) : 0;
                     estimatedSec += item.EstimatedTime;
                 }
                 // The value passed in is the active item's remaining time. The queued items'
@@ -654,10 +655,10 @@ namespace IosSoftwareManager.viewModel
                     {
                         _BatchCopier.EstimateTime = value;
                     }                                        
-                    // Only hours, minutes and seconds are shown, so 90,061 s (1 day 1 h 1 min 1 s)
-                    // is displayed as "01:01:01".
+                    // Days count as hours, so 90,061 s (1 day 1 h 1 min 1 s) is displayed as
+                    // "25:01:01".
                     var t = TimeSpan.FromSeconds(value);
-                    TotalDownloadRemainSecond = string.Format("{0:D2}:{1:D2}:{2:D2}", t.Hours, t.Minutes, t.Seconds);
+                    TotalDownloadRemainSecond = string.Format("{0:D2}:{1:D2}:{2:D2}", (int)t.TotalHours, t.Minutes, t.Seconds);
                 }
                 catch
                 {
@@ -2927,8 +2928,9 @@ namespace IosSoftwareManager.viewModel
 
                 currenDowloadPriority = arr.Count() - 1;
                 // A cancel clears PriorityQueue. The indexer then throws, which ends the loop
-                // through the catch.
-                while (currenDowloadPriority > -1)
+                // through the catch. A loop that a later Save has replaced (t_download) stops
+                // before it touches the new queues.
+                while (currenDowloadPriority > -1 && Task.CurrentId == t_download.Id)
                 {
                     if (PriorityQueue.Count > 0)
                     {
@@ -2943,6 +2945,7 @@ namespace IosSoftwareManager.viewModel
                                 ui_utillity.logIt(string.Format("add {0} to ListCurrentPriorityItems", item.IpswName));
                             }
                             recursiveDoingDownload();
+                            if (Task.CurrentId != t_download.Id) return;
                         }
                     }
                     currenDowloadPriority = currenDowloadPriority - 1;
@@ -2954,13 +2957,13 @@ namespace IosSoftwareManager.viewModel
         /// <summary>
         /// Starts the first item and waits until completion, error, extraction start or cancel
         /// removes it from ListCurrentPriorityItems, then repeats. The recursion gets one level
-        /// deeper for each item.
+        /// deeper for each item, and ends once a later Save has started another loop.
         /// </summary>
         private void recursiveDoingDownload()
         {
             try
             {
-                if(ListCurrentPriorityItems.Count() > 0)
+                if(ListCurrentPriorityItems.Count() > 0 && Task.CurrentId == t_download.Id)
                 {
                     VM_ipswItem item = ListCurrentPriorityItems[0];
                     _theOneDownloading = item;
@@ -3760,7 +3763,12 @@ namespace IosSoftwareManager.viewModel
                         var _vv = _diciOSDownloadIni.FirstOrDefault(kv => string.Compare(kv.Value.ipsw, fileName, true) == 0);
                         if (!_vv.Equals(default(KeyValuePair<string, iOSDownloadIniObject>)))
                         {
-                            versions.Add(new Tuple<Version, string, string>(Version.Parse(_vv.Value.version), _vv.Key, file));
+                            // An entry whose version does not parse is left out, like the approved ones below.
+                            try
+                            {
+                                versions.Add(new Tuple<Version, string, string>(Version.Parse(_vv.Value.version), _vv.Key, file));
+                            }
+                            catch (Exception ea) { }
                         }
                         else
                         {

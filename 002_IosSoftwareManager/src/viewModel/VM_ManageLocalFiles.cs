@@ -121,7 +121,7 @@ namespace IosSoftwareManager.viewModel
                 pathToOpen = drive.Name;
             }
 
-            var dialog = new System.Windows.Forms.FolderBrowserDialog();
+            using var dialog = new System.Windows.Forms.FolderBrowserDialog();
             dialog.SelectedPath = pathToOpen;
             System.Windows.Forms.DialogResult result = dialog.ShowDialog();
 

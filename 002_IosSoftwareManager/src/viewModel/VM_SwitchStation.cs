@@ -120,7 +120,7 @@ namespace IosSoftwareManager.viewModel
                 pathToOpen = drive.Name;
             }
 
-            var dialog = new FolderBrowserDialog();
+            using var dialog = new FolderBrowserDialog();
             dialog.SelectedPath = pathToOpen;
             if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {

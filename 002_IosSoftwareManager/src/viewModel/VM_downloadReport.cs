@@ -66,12 +66,12 @@ namespace IosSoftwareManager.viewModel
             {
                 return _remainTime;
             }
-            // Formats seconds as hh:mm:ss, e.g. 90 gives 00:01:30. Whole days are not shown.
+            // Formats seconds as hh:mm:ss, e.g. 90 gives 00:01:30. Days count as hours.
             set
             {
                 _remainTime = value;
                 TimeSpan t = TimeSpan.FromSeconds(value);
-                RemainTime_display = string.Format("{0:D2}:{1:D2}:{2:D2}", t.Hours, t.Minutes, t.Seconds);
+                RemainTime_display = string.Format("{0:D2}:{1:D2}:{2:D2}", (int)t.TotalHours, t.Minutes, t.Seconds);
             }
         }
 

@@ -95,7 +95,7 @@ namespace IosSoftwareManager.viewModel
 
         private string TranslatePrioritySet(string input)
         {
-            string translateWord = (string)System.Windows.Application.Current.TryFindResource("input") ?? input;
+            string translateWord = (string)System.Windows.Application.Current.TryFindResource(input) ?? input;
             return translateWord;
         }
 

@@ -35,10 +35,11 @@ namespace IosSoftwareManager.view.customControl
             // セットされた値をコントロールに反映する
             (d as UC_CircularProgress).SetProgressValue(System.Convert.ToDouble(e.NewValue));
             // Values below 0.01 are drawn a second time as 0.01, so the arc never shrinks to a
-            // zero-length segment. The label from that second call then reads 1%.
+            // zero-length segment. The label is set back to the real value afterwards.
             if (System.Convert.ToDouble(e.NewValue) < 0.01)
             {
                 (d as UC_CircularProgress).SetProgressValue(0.01);
+                (d as UC_CircularProgress).lbValue.Content = $"{System.Convert.ToDouble(e.NewValue) * 100:0}%";
             }
         }
         /// <summary>

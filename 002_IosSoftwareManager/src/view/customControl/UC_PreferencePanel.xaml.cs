@@ -53,17 +53,17 @@ namespace IosSoftwareManager.view.customControl
         }
 
         /// <summary>
-        /// Hands each filter combo its own part of the group. A null or non-group value leaves
-        /// group null, so the caller must supply a VM_PrefrenceGroup.
+        /// Hands each filter combo its own part of the group. A null or non-group value clears
+        /// the combos' DataContext.
         /// </summary>
         private static void CallBack(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             VM_PrefrenceGroup group = e.NewValue as VM_PrefrenceGroup;
-            (d as UC_PreferencePanel).CB_Category.DataContext = group.vm_category;
-            (d as UC_PreferencePanel).CB_Model.DataContext = group.vm_modelGroup;
-            (d as UC_PreferencePanel).CB_Version.DataContext = group.vm_version;
-            (d as UC_PreferencePanel).CB_Priority.DataContext = group.vm_priority;
-            (d as UC_PreferencePanel).CB_Status.DataContext = group.vm_status;
+            (d as UC_PreferencePanel).CB_Category.DataContext = group?.vm_category;
+            (d as UC_PreferencePanel).CB_Model.DataContext = group?.vm_modelGroup;
+            (d as UC_PreferencePanel).CB_Version.DataContext = group?.vm_version;
+            (d as UC_PreferencePanel).CB_Priority.DataContext = group?.vm_priority;
+            (d as UC_PreferencePanel).CB_Status.DataContext = group?.vm_status;
         }
 
         /// <summary>

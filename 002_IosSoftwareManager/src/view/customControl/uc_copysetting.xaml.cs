@@ -347,7 +347,7 @@ namespace IosSoftwareManager.view.customControl
                     try
                     {
                         vM_Copy.Category_Items.Add(new VM_CopySetting.Items((string)App.Current.Resources[item.ToString()]));
-                        vM_Copy.NowCategory.Add(item.ToString());
+                        vM_Copy.NowCategory.Add(category_string);
                     }
                     catch (Exception e)
                     {
