@@ -37,11 +37,13 @@ namespace IosSoftwareManager.DownloadUtility
 
         private string[] mFiles;
         private ArrayList mIncompleteFiles;
+        // Why the source folder could not be listed; the copy then ends as failed, not at 100%.
+        private Exception mSourceError;
 
         #endregion
         /// <summary>
         /// Only the top level of the folder is listed. If listing throws, the lists keep whatever
-        /// was collected, which may be none.
+        /// was collected, which may be none, and the error is kept for startDownloadTask.
         /// </summary>
         private void initMembers(string dmgDirectory)
         {
@@ -65,6 +67,7 @@ namespace IosSoftwareManager.DownloadUtility
             }
             catch (Exception e)
             {
+                mSourceError = e;
             }
 
             // mFiles keeps list order. mIncompleteFiles is the same list reversed, so the file in
@@ -159,6 +162,10 @@ namespace IosSoftwareManager.DownloadUtility
 
             try
             {
+                if (mSourceError != null)
+                {
+                    throw mSourceError;
+                }
                 for (int i = 0; i < mFiles.Length; ++i)
                 {
                     count++;

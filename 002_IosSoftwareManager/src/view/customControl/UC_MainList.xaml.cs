@@ -1,4 +1,6 @@
+using IosSoftwareManager.utillity;
 using IosSoftwareManager.viewModel;
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
@@ -113,9 +115,9 @@ namespace IosSoftwareManager.view.customControl
                     gd_listItems.Children.Add(ipsw_listItem);
                 }
             }
-            catch
+            catch (Exception e)
             {
-                
+                ui_utillity.logIt("[RefreshList] exception " + e.ToString());
             }
         }
 

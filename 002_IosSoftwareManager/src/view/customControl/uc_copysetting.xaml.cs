@@ -38,7 +38,7 @@ namespace IosSoftwareManager.view.customControl
             _ipswList = ipswList;
             _showList = showList;
             // Loading is async, so a fault after the first await is caught inside
-            // UC_CopySetting_Loaded and only ends up in its empty catch, not at the caller.
+            // UC_CopySetting_Loaded and only logged there, not raised at the caller.
             Loaded += async (s, e) => await UC_CopySetting_Loaded();
         }
         private async Task UC_CopySetting_Loaded()
@@ -47,7 +47,7 @@ namespace IosSoftwareManager.view.customControl
             try
             {
                 // LoadiOSModel is skipped for a null or empty list, and any exception from it is
-                // swallowed, so the panel still opens.
+                // logged, so the panel still opens.
                 if (_ipswList != null && _ipswList.Count > 0)
                 {
                     await Task.Run(() =>
@@ -57,7 +57,10 @@ namespace IosSoftwareManager.view.customControl
                     });
                 }
             }
-            catch (Exception) { }          
+            catch (Exception e)
+            {
+                ui_utillity.logIt("[UC_CopySetting_Loaded] exception " + e.ToString());
+            }
 
             // The busy block is hidden before the lists are built, so the build itself runs on the
             // UI thread with no busy indicator.
