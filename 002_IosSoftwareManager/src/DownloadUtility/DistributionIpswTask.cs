@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading;
 using System.Windows;
 using System.Windows.Threading;
-using IosSoftwareManager.model;
 using IosSoftwareManager.utillity;
 using IosSoftwareManager.model;
 namespace IosSoftwareManager.DownloadUtility

@@ -203,8 +203,9 @@ namespace IosSoftwareManager.DownloadUtility
                     }
                 }
 
-                logIt("download end, " + destination + " " + getFileSize(temp));
-                if (getFileSize(temp) != totalSize)
+                long tempSize = getFileSize(temp);
+                logIt("download end, " + destination + " " + tempSize);
+                if (tempSize != totalSize)
                 {
                     throw new IOException("incomplete download " + temp);
                 }
