@@ -3,7 +3,7 @@ using IosSoftwareManager.model;
 using IosSoftwareManager.viewModel;
 using Xunit;
 
-// Job J12: ticking a family in the batch copier sums the sizes of that family's blue items and
+// Ticking a family in the batch copier sums the sizes of that family's blue items and
 // allows the copy only while they fit in the free space.
 public class BatchCopierTests
 {

@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 using IosSoftwareManager.utillity;
 using Xunit;
 
-// Job J17: the crash report uploads a copy of the log with its details through MultipartForm
+// The crash report uploads a copy of the log with its details through MultipartForm
 // (reportCrashLog itself reads Application.Current, so the form is driven here as it drives it).
 public class CrashReportTests
 {

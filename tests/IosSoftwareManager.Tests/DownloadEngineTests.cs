@@ -68,7 +68,7 @@ public class DownloadEngineTests
         Assert.Equal(0, task.SecondsLeft(0f, 1048576L));     // a stalled second gives no estimate
     }
 
-    // Job J7: the download time window may run past midnight, and both ends count.
+    // The download time window may run past midnight, and both ends count.
     [Fact]
     public void TimeWindowWrapsPastMidnightAndIncludesItsEnds()
     {

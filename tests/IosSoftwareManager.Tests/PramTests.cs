@@ -39,7 +39,7 @@ public class PramTests : IDisposable
         Assert.Equal("", Pram.GetStation(path));
     }
 
-    // Job J9: the DMG folder follows usedifferentpath/dmgfolder in %APSTHOME%\config.ini.
+    // The DMG folder follows usedifferentpath/dmgfolder in %APSTHOME%\config.ini.
     [Fact]
     public void InitTakesTheDmgFolderFromConfigIniUnderApstHome()
     {
