@@ -52,9 +52,9 @@ namespace IosSoftwareManager.DownloadUtility
             ArrayList tempFile = new ArrayList();
             try
             {
-                foreach (string i in Directory.GetFiles(dmgDirectory))
+                foreach (string file in Directory.GetFiles(dmgDirectory))
                 {
-                    FileInfo fileInfo = new FileInfo(i);
+                    FileInfo fileInfo = new FileInfo(file);
                     if (!checkExtension(fileInfo.Name))
                     {
                         continue;

@@ -139,10 +139,10 @@ namespace PriroVex
                 if (_argMap.ContainsKey("FDConfigServer"))
                     config_url = _argMap["FDConfigServer"];
 
-                string proxy_conf = Path.Combine(_argMap["workdir"], "IOSFileSync.exe");
-                if (File.Exists(proxy_conf))
+                string sync_exe = Path.Combine(_argMap["workdir"], "IOSFileSync.exe");
+                if (File.Exists(sync_exe))
                 {
-                    using Process proc = new Process { StartInfo = { FileName = proxy_conf } };
+                    using Process proc = new Process { StartInfo = { FileName = sync_exe } };
                     // With no FDConfigServer, the tool gets "-queryiosfile " and no URL.
                     proc.StartInfo.Arguments = string.Format("-queryiosfile {0}", string.IsNullOrEmpty(config_url) ? "" : config_url);
                     proc.StartInfo.WorkingDirectory = _argMap["workdir"];
@@ -190,8 +190,8 @@ namespace PriroVex
             win32API.GetPrivateProfileString(section, null, "", returnStringChar, (uint)returnStringChar.Length, iniFilename);
             returnString.Append(returnStringChar);
 
-            string[] sections = returnString.ToString().Split(new char[1], StringSplitOptions.RemoveEmptyEntries);
-            return sections;
+            string[] keys = returnString.ToString().Split(new char[1], StringSplitOptions.RemoveEmptyEntries);
+            return keys;
         }
 
         public string ini_util_getValue(string iniFilename, string section, string key)
@@ -507,8 +507,8 @@ namespace PriroVex
             long available = 0;
             try
             {
-                DriveInfo cdrive = new DriveInfo(drive);
-                available = cdrive.AvailableFreeSpace;
+                DriveInfo driveInfo = new DriveInfo(drive);
+                available = driveInfo.AvailableFreeSpace;
             }
             catch (Exception)
             { }

@@ -292,8 +292,7 @@ namespace PriroVex
                                             // IOSFile.ini, and an empty value there skips the
                                             // model.
                                             if (String.Compare(model, "iPod1,1", true) == 0) {
-                                                strJson = Path.Combine(envClass.getInstance().ArgMap["workdir"], "IOSFile.ini");
-                                                IniFile iniIOSFile = new IniFile(strJson);
+                                                IniFile iniIOSFile = new IniFile(Path.Combine(envClass.getInstance().ArgMap["workdir"], "IOSFile.ini"));
                                                 url = iniIOSFile.GetString("ipswurl", model, "");
                                             }
 
@@ -434,8 +433,7 @@ namespace PriroVex
                 {
                     using (var sr = new StreamReader(gzipStream, Encoding.UTF8))
                     {
-                        var result = sr.ReadToEnd();
-                        return result;
+                        return sr.ReadToEnd();
                     }
 
                 }
