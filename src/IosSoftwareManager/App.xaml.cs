@@ -29,14 +29,14 @@ namespace IosSoftwareManager
 
             ////Single Process
             Process current = Process.GetCurrentProcess();
-            string cu = GetProcessOwner(current.Id);
+            string currentOwner = GetProcessOwner(current.Id);
             // Other copies are matched by process name only.
             foreach (Process process in Process.GetProcessesByName(current.ProcessName))
             {
                 if (process.Id != current.Id)
                 {
-                    string owner2 = GetProcessOwner(process.Id);
-                    if (cu.Equals(owner2))
+                    string owner = GetProcessOwner(process.Id);
+                    if (currentOwner.Equals(owner))
                     {
                         //ハンドルを取得
                         ui_utillity.ShowMainWindowToForground();

@@ -106,10 +106,10 @@ namespace IosSoftwareManager.model
            }
         }
 
-        public static string ReadString(string Section, string Ident, string Default, string url)
+        public static string ReadString(string Section, string Ident, string Default, string path)
         {
             StringBuilder buffer = new StringBuilder(65535);
-            GetPrivateProfileString(Section, Ident, Default, buffer, (uint)buffer.MaxCapacity, url);
+            GetPrivateProfileString(Section, Ident, Default, buffer, (uint)buffer.MaxCapacity, path);
             // The value is trimmed, so a single-space default comes back empty.
             return buffer.ToString().Trim();
         }
@@ -124,9 +124,8 @@ namespace IosSoftwareManager.model
             // Reads from configPath, which Init points at config.ini in enviromentPath.
             string ret = ReadString("dmg", "usedifferentpath", "false", configPath);
             bool getBool = false;
-            // bool.TryParse ignores case. Unparseable text yields false even though the
-            // missing-key default is "true".
-            bool.TryParse(ret.ToString(), out getBool);
+            // bool.TryParse ignores case. Unparseable text yields false, as a missing key does.
+            bool.TryParse(ret, out getBool);
             return getBool;
         }
         public static string GetDmgFolder()

@@ -76,8 +76,8 @@ namespace IosSoftwareManager.utillity
 
                                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
 
-                                var credentialCache = new NetworkCredential("<username>", "<password>");
-                                wc.Credentials = credentialCache;
+                                var credential = new NetworkCredential("<username>", "<password>");
+                                wc.Credentials = credential;
                                 wc.Headers.Add("Content-Type", "application/json");
 
                                 try

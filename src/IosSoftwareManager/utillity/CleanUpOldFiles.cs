@@ -57,10 +57,10 @@ namespace IosSoftwareManager.utillity
                             AddIfNotExists(keepList, item.IpswName + ".temp");
 
                             //the ipsw
-                            var tmp = resetIpswToOrg.SingleOrDefault(kvp => string.Compare(kvp.Key, item.identifier, true) == 0);
-                            if (!tmp.Equals(default(KeyValuePair<string, string>)))
+                            var resetIpswTo_Org = resetIpswToOrg.SingleOrDefault(kvp => string.Compare(kvp.Key, item.identifier, true) == 0);
+                            if (!resetIpswTo_Org.Equals(default(KeyValuePair<string, string>)))
                             {
-                                if (string.Compare(tmp.Value, item.IpswName) == 0)
+                                if (string.Compare(resetIpswTo_Org.Value, item.IpswName) == 0)
                                 {
                                     //resetDMGToOrg
                                     var resetDMGTo_Org = resetDMGToOrg.SingleOrDefault(kvp => string.Compare(kvp.Key, item.identifier, true) == 0);
@@ -175,8 +175,8 @@ namespace IosSoftwareManager.utillity
 
                 //filter out
                 List<string> flatList = onsale_fileListToKeep.Values.SelectMany(x => x).ToList();
-                List<string> flatList2 = flatList.Distinct().ToList();
-                localDownloadedFileList = localDownloadedFileList.Except(flatList2, StringComparer.OrdinalIgnoreCase).ToList();//the items in localDownloadedFileList but not in flatList2, by file name in any case
+                List<string> keepFileNames = flatList.Distinct().ToList();
+                localDownloadedFileList = localDownloadedFileList.Except(keepFileNames, StringComparer.OrdinalIgnoreCase).ToList();//the items in localDownloadedFileList but not in keepFileNames, by file name in any case
 
                 foreach (string file in localDownloadedFileList.Distinct())
                 {

@@ -43,9 +43,9 @@ namespace IosSoftwareManager.utillity
                     {
                         try
                         {
-                            var configPath = Application.Current.Properties["log"].ToString();
+                            var logPath = Application.Current.Properties["log"].ToString();
 
-                            FileStream fs = new FileStream(configPath, FileMode.Append, FileAccess.Write, FileShare.ReadWrite);
+                            FileStream fs = new FileStream(logPath, FileMode.Append, FileAccess.Write, FileShare.ReadWrite);
                             long length = fs.Length;
                             // Past 4 MiB (4194304 bytes) the logger switches to a new timestamped
                             // file in the same folder and stores its path. The old file is kept
@@ -53,14 +53,14 @@ namespace IosSoftwareManager.utillity
                             if (length > 4194304L)
                             {
                                 fs.Close();
-                                configPath = Path.Combine(Path.GetDirectoryName(configPath), "download_" + DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss") + ".txt");
-                                Application.Current.Properties["log"] = configPath; //new file path save in current
+                                logPath = Path.Combine(Path.GetDirectoryName(logPath), "download_" + DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss") + ".txt");
+                                Application.Current.Properties["log"] = logPath; //new file path save in current
                                 fs = null;
                             }
 
                             if (fs == null)
                             {
-                                fs = new FileStream(configPath, FileMode.Append, FileAccess.Write, FileShare.ReadWrite);
+                                fs = new FileStream(logPath, FileMode.Append, FileAccess.Write, FileShare.ReadWrite);
                             }
 
 
@@ -149,8 +149,8 @@ namespace IosSoftwareManager.utillity
         {
             try
             {
-                Process[] pname = Process.GetProcessesByName("GreenT");
-                if (pname != null && pname.Length > 0)
+                Process[] processes = Process.GetProcessesByName("GreenT");
+                if (processes != null && processes.Length > 0)
                 {
                     return true;
                 }
