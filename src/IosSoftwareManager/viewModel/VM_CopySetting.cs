@@ -140,18 +140,18 @@ namespace IosSoftwareManager.viewModel
             // touched and is only logged.
             try
             {
-                bool b = true;
+                bool allSelected = true;
                 for (int i = 1; i < this.Category_Items.Count; i++)
                 {
                     if (this.Category_Items[i].IsSelected == false)
                     {
-                        b = false;
+                        allSelected = false;
                         this.Category_Items[0].IsSelected = false;
                         AllCategorySelected = false;
                         break;
                     }
                 }
-                if (b == true)
+                if (allSelected == true)
                 {
                     this.Category_Items[0].IsSelected = true;
                     AllCategorySelected = true;
@@ -268,18 +268,18 @@ namespace IosSoftwareManager.viewModel
         {
             try
             {
-                bool b = true;
+                bool allSelected = true;
                 for (int i = 1; i < this.ModelGroup_Items.Count; i++)
                 {
                     if (this.ModelGroup_Items[i].IsSelected == false)
                     {
-                        b = false;
+                        allSelected = false;
                         this.ModelGroup_Items[0].IsSelected = false;
                         AllModelGroupSelected = false;
                         break;
                     }
                 }
-                if (b == true)
+                if (allSelected == true)
                 {
                     this.ModelGroup_Items[0].IsSelected = true;
                     AllModelGroupSelected = true;
@@ -397,18 +397,18 @@ namespace IosSoftwareManager.viewModel
         {
             try
             {
-                bool b = true;
+                bool allSelected = true;
                 for (int i = 1; i < this.Version_Items.Count; i++)
                 {
                     if (this.Version_Items[i].IsSelected == false)
                     {
-                        b = false;
+                        allSelected = false;
                         this.Version_Items[0].IsSelected = false;
                         AllVersionSelected = false;
                         break;
                     }
                 }
-                if (b == true)
+                if (allSelected == true)
                 {
                     this.Version_Items[0].IsSelected = true;
                     AllVersionSelected = true;
@@ -631,7 +631,7 @@ namespace IosSoftwareManager.viewModel
                 List<string> AlreadyRead = new List<string>();
                 foreach (copyfiles_item item in TotalItem)
                 {
-                    bool IsTrue = false;
+                    bool HasNewFile = false;
                     if (item.IsChecked)
                     {
                         foreach (string file in item.AllFile)
@@ -640,10 +640,10 @@ namespace IosSoftwareManager.viewModel
                             if (!AlreadyRead.Contains(file))
                             {
                                 AlreadyRead.Add(file);
-                                IsTrue = true;
+                                HasNewFile = true;
                             }
                         }
-                        if (IsTrue)
+                        if (HasNewFile)
                         {
                             Total = Total + item.TotalSize;
                         }

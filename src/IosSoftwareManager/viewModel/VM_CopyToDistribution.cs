@@ -402,7 +402,7 @@ namespace IosSoftwareManager.viewModel
             }
 
             IosFilesSpace = tempManager.getTotalSourceFileSize();
-            EstimateTime = Convert.ToInt64(tempManager.getEstimatedTimeBeforeCopy());
+            EstimateTime = tempManager.getEstimatedTimeBeforeCopy();
         }
 
         private bool canClick()

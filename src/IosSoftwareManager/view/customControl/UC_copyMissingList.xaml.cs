@@ -35,10 +35,10 @@ namespace IosSoftwareManager.view.customControl
 
         private static void OnItemsSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            UC_copyMissingList ucCopyMissingList1 = (UC_copyMissingList)d;
+            UC_copyMissingList missingList = (UC_copyMissingList)d;
 
             // A null list leaves the existing rows as they are and adds nothing.
-            if (ucCopyMissingList1.ErrorList == null)
+            if (missingList.ErrorList == null)
             {
                 return;
             }
@@ -46,11 +46,11 @@ namespace IosSoftwareManager.view.customControl
             // Rows are appended one per entry, in the dictionary's enumeration order. Existing
             // children are not cleared, so assigning another dictionary adds its rows after the
             // old ones.
-            foreach (KeyValuePair<string, string> kv in ucCopyMissingList1.ErrorList)
+            foreach (KeyValuePair<string, string> kv in missingList.ErrorList)
             {
                 //Gridを作る
-                Grid ggg = new Grid();
-                ggg.Margin = (Thickness)System.ComponentModel.TypeDescriptor.GetConverter(typeof(Thickness))
+                Grid row = new Grid();
+                row.Margin = (Thickness)System.ComponentModel.TypeDescriptor.GetConverter(typeof(Thickness))
                     .ConvertFromInvariantString("0");
 
                 // Three columns are used: a fixed 20 for the icon slot, a fixed 107 for the key,
@@ -59,55 +59,55 @@ namespace IosSoftwareManager.view.customControl
                 firstColumnDefinition.Width =
                     (GridLength)System.ComponentModel.TypeDescriptor.GetConverter(typeof(GridLength))
                         .ConvertFromInvariantString("20");
-                ggg.ColumnDefinitions.Add(firstColumnDefinition);
+                row.ColumnDefinitions.Add(firstColumnDefinition);
 
                 ColumnDefinition secondColumnDefinition = new ColumnDefinition();
                 secondColumnDefinition.Width =
                     (GridLength)System.ComponentModel.TypeDescriptor.GetConverter(typeof(GridLength))
                         .ConvertFromInvariantString("107");
-                ggg.ColumnDefinitions.Add(secondColumnDefinition);
+                row.ColumnDefinitions.Add(secondColumnDefinition);
 
 
                 ColumnDefinition thirdColumnDefinition = new ColumnDefinition();
                 thirdColumnDefinition.Width =
                     (GridLength)System.ComponentModel.TypeDescriptor.GetConverter(typeof(GridLength))
                         .ConvertFromInvariantString("Auto");
-                ggg.ColumnDefinitions.Add(thirdColumnDefinition);
+                row.ColumnDefinitions.Add(thirdColumnDefinition);
 
 
 
                 //Gridにコントロールを登録
                 //Gridのコントロールを作る
-                Grid ggg_b = new Grid();
+                Grid iconCell = new Grid();
                 // The image has no source set, so it only reserves the 20-wide icon slot.
-                Image ggg_i = new Image();
-                ggg_i.Width = 20;
-                ggg_b.Children.Add(ggg_i);
-                ggg.Children.Add(ggg_b);
-                ggg_b.SetValue(Grid.ColumnProperty, 0);
+                Image icon = new Image();
+                icon.Width = 20;
+                iconCell.Children.Add(icon);
+                row.Children.Add(iconCell);
+                iconCell.SetValue(Grid.ColumnProperty, 0);
 
-                TextBlock mmm = new TextBlock
+                TextBlock keyText = new TextBlock
                 {
                     Text = kv.Key
                 };
-                mmm.SetValue(FrameworkElement.HorizontalAlignmentProperty,HorizontalAlignment.Left);
-                mmm.SetValue(FrameworkElement.VerticalAlignmentProperty,VerticalAlignment.Center);
+                keyText.SetValue(FrameworkElement.HorizontalAlignmentProperty,HorizontalAlignment.Left);
+                keyText.SetValue(FrameworkElement.VerticalAlignmentProperty,VerticalAlignment.Center);
                 // The key goes in column 1 and the value in column 2, both left-aligned and
                 // vertically centred within the row.
-                mmm.SetValue(Grid.ColumnProperty, 1);
-                ggg.Children.Add(mmm);
+                keyText.SetValue(Grid.ColumnProperty, 1);
+                row.Children.Add(keyText);
 
-                TextBlock kkk = new TextBlock
+                TextBlock valueText = new TextBlock
                 {
                     Text = kv.Value
                 };
-                kkk.SetValue(FrameworkElement.HorizontalAlignmentProperty, HorizontalAlignment.Left);
-                kkk.SetValue(FrameworkElement.VerticalAlignmentProperty, VerticalAlignment.Center);
-                kkk.SetValue(Grid.ColumnProperty, 2);
-                ggg.Children.Add(kkk);
+                valueText.SetValue(FrameworkElement.HorizontalAlignmentProperty, HorizontalAlignment.Left);
+                valueText.SetValue(FrameworkElement.VerticalAlignmentProperty, VerticalAlignment.Center);
+                valueText.SetValue(Grid.ColumnProperty, 2);
+                row.Children.Add(valueText);
 
                 
-                ucCopyMissingList1.MissingList_layout.Children.Add(ggg);
+                missingList.MissingList_layout.Children.Add(row);
             }
 
 

@@ -83,11 +83,11 @@ namespace IosSoftwareManager.view.customControl
         /// </summary>
         private void CreateItem(List<VM_ipswItem> ipswList, List<string> ShowList)
         {
-            var isThereired = false;
+            var Ipsw = false;
             List<copyfiles_item> temp = new List<copyfiles_item>();
-            // Num counts only included entries, so the initial alternating colour follows row
+            // rowIndex counts only included entries, so the initial alternating colour follows row
             // order, not the input index.
-            int Num = 0;
+            int rowIndex = 0;
             foreach (VM_ipswItem item in ipswList)
             {
                 if ((item.States_check == states_check.downloaded) || (item.States_check == states_check.outDate))
@@ -149,17 +149,17 @@ namespace IosSoftwareManager.view.customControl
                         ui_utillity.logIt("[" + item.identifier + "] DMG_Extra_Exist exception " + e.ToString());
                     }
                     //一般ipsw檔
-                    isThereired = false;
+                    Ipsw = false;
                     try
                     {
                         // The ipsw is added with no dictionary lookup, so a missing file here only
-                        // logs and leaves isThereired false.
+                        // logs and leaves Ipsw false.
                         System.IO.FileInfo fi = new System.IO.FileInfo(System.IO.Path.Combine(Pram.DmgPath, item.IpswName));
                         copyfilesItem.AddToAllFile(item.IpswName, fi.Length); //long 類型的檔案大小
                         if (ShowList.Count > 0)
-                            isThereired = ShowList.Contains(item.IpswName);
+                            Ipsw = ShowList.Contains(item.IpswName);
                         else
-                            isThereired = true;
+                            Ipsw = true;
                     }
                     catch (Exception e)
                     {
@@ -309,21 +309,21 @@ namespace IosSoftwareManager.view.customControl
                     #endregion IspwIni
 
                     //以上必須全部都有才會顯示
-                    bool orginaldmg = DMG && DMG_Extra && isThereired;
+                    bool orginaldmg = DMG && DMG_Extra && Ipsw;
                     bool lastdmg = Last_DMG && Last_DMG_Extra && Last_Ipsw;
                     bool ipswini = IpswIni_dmg && IpswIni_dmg2 && IpswIni_ipsw;
                     // A row is pre-ticked if any one of the three sets is complete. Example:
                     // current dmg and ipsw shown, no extra dmg → DMG=true, DMG_Extra=true,
-                    // isThereired=true → ticked.
+                    // Ipsw=true → ticked.
                     copyfilesItem.SetCheck(orginaldmg || lastdmg || ipswini);
 
                     // The size passed is the sum of every file added above, including files from
                     // sets that are not complete.
                     copyfilesItem.SetIpsw(item.IpswName, copyfilesItem.getAllFileSizeSum()); //此項全部檔案大小
-                    copyfilesItem.SetColor(Num);
+                    copyfilesItem.SetColor(rowIndex);
                     copyfilesItem.IsShowing = true;
                     temp.Add(copyfilesItem);
-                    Num++;
+                    rowIndex++;
                 }
             }
             // TotalItem is replaced wholesale; later filtering only toggles IsShowing and never
@@ -482,12 +482,12 @@ namespace IosSoftwareManager.view.customControl
                 // Rows are re-added in sorted order and recoloured, so the alternating colour
                 // follows what is on screen.
                 FileList.Children.Clear();
-                int Num = 0;
+                int rowIndex = 0;
                 foreach (var item in copyfiles_items)
                 {
-                    item.SetColor(Num);
+                    item.SetColor(rowIndex);
                     FileList.Children.Add(item);
-                    Num++;
+                    rowIndex++;
                 }
                 // This runs after the visible set changes so the state of the All button matches
                 // the rows now shown.
