@@ -212,8 +212,8 @@ namespace IosSoftwareManager.viewModel
                 // DistributionPath.
                 if (!string.IsNullOrEmpty(PathDistribution))
                 {
-                    IosSoftwareManager.model.IniFile ini2 = new IosSoftwareManager.model.IniFile(_ipswIni);
-                    ini2.WriteValue("config", "DistributionPath", PathDistribution);
+                    IosSoftwareManager.model.IniFile ini = new IosSoftwareManager.model.IniFile(_ipswIni);
+                    ini.WriteValue("config", "DistributionPath", PathDistribution);
                 }
             }
         }
@@ -245,7 +245,7 @@ namespace IosSoftwareManager.viewModel
                 }
                 _downloadStation = value; _SwitchStation.DownloadStation = value;
 
-                IosSoftwareManager.model.IniFile ini2 = new IosSoftwareManager.model.IniFile(_ipswIni);
+                IosSoftwareManager.model.IniFile ini = new IosSoftwareManager.model.IniFile(_ipswIni);
                 if (!_downloadStation)
                 {
                     // Switching to distribution reuses the path held by the switch-station model
@@ -253,7 +253,7 @@ namespace IosSoftwareManager.viewModel
                     PathDistribution = _SwitchStation?.PathDistribution;
                     SaveButtonText = "Update";
                     ui_utillity.logIt("change station to distribution station", false);
-                    ini2.WriteValue("config", "station", "distribution");
+                    ini.WriteValue("config", "station", "distribution");
                 }
                 else
                 {
@@ -264,7 +264,7 @@ namespace IosSoftwareManager.viewModel
                         item.CheckBox_Color = checkBox_Color.Blue;
                     }
                     ui_utillity.logIt("change station to cloud station", false);
-                    ini2.WriteValue("config", "station", "cloud");
+                    ini.WriteValue("config", "station", "cloud");
                 }
 
                 // The fetch timer is (re)started on every assignment, in either mode.
@@ -385,14 +385,14 @@ namespace IosSoftwareManager.viewModel
             {
                 _isMainWinDownloading = value;
                 // Every item mirrors the global downloading flag, which its own bindings use.
-                foreach (var value1 in IpswList)
+                foreach (var item in IpswList)
                 {
-                    value1.IsMainWinDownloading = _isMainWinDownloading;
+                    item.IsMainWinDownloading = _isMainWinDownloading;
                     // 如果按暫停，除了正在下載的item以外，20230329 : 加入併發下載項目後，需調整暫停項目
-                    if (IsAllPauseDownload && value1.IsCheck && value1 != _theOneDownloading &&
-                        value1.States_check == IosSoftwareManager.model.states_check.downloading)
+                    if (IsAllPauseDownload && item.IsCheck && item != _theOneDownloading &&
+                        item.States_check == IosSoftwareManager.model.states_check.downloading)
                     {
-                        value1.CheckBoxEnable = true;
+                        item.CheckBoxEnable = true;
                     }
                 }
                 NotifyPropertyChanged("IsMainWinDownloading");
@@ -1664,10 +1664,9 @@ namespace IosSoftwareManager.viewModel
                 List<string> list_enumModel = new List<string>();
                 foreach (var item in IpswList)
                 {
-                    Version latestVersion = LastestIpswVersion;
                     // Tracks the newest version across all items, which the batch copier uses for
                     // its latest-version filter.
-                    if (item.Version.CompareTo(latestVersion) > 0)
+                    if (item.Version.CompareTo(LastestIpswVersion) > 0)
                     {
                         LastestIpswVersion = item.Version;
                     }
@@ -1760,13 +1759,13 @@ namespace IosSoftwareManager.viewModel
                 {
                     IpswList.Clear();
 
-                    IosSoftwareManager.model.IniFile ini0 = new IosSoftwareManager.model.IniFile(_iosDownloadIni);
+                    IosSoftwareManager.model.IniFile downloadIni = new IosSoftwareManager.model.IniFile(_iosDownloadIni);
                     IosSoftwareManager.model.IniFile ini = new IosSoftwareManager.model.IniFile(_ipswIni);
-                    IosSoftwareManager.model.IniFile ini2 = new IosSoftwareManager.model.IniFile(_iosOrderIni);
+                    IosSoftwareManager.model.IniFile orderIni = new IosSoftwareManager.model.IniFile(_iosOrderIni);
 
-                    string[] keyArry = ini2.GetKeyNames("downloadorder");
-                    Version temp0 = new Version();
-                    Version temp1 = new Version();
+                    string[] keyArry = orderIni.GetKeyNames("downloadorder");
+                    Version newestAppleVersion = new Version();
+                    Version newestFdVersion = new Version();
                     foreach (string key in keyArry)
                     {
                         VM_ipswItem valueElement = new VM_ipswItem();
@@ -1777,30 +1776,29 @@ namespace IosSoftwareManager.viewModel
                             valueElement.Order = short.Parse(key);
                         }
                         catch (Exception) { }
-                        string valueKey = ini2.GetString("downloadorder", key, string.Empty);
+                        string valueKey = orderIni.GetString("downloadorder", key, string.Empty);
                         valueElement.identifier = valueKey;
-                        var ss = _diciOSModelName.ContainsKey(valueKey) ? _diciOSModelName[valueKey] : string.Empty;
-                        valueElement.ModelGroup = ss;
+                        valueElement.ModelGroup = _diciOSModelName.ContainsKey(valueKey) ? _diciOSModelName[valueKey] : string.Empty;
 
                         // ParseVersion returns null for bad text. Version.CompareTo(null) is
-                        // positive, so temp0 and temp1 keep their values.
-                        Version appleVersion = ParseVersion(ini0.GetString(valueKey, "version", string.Empty));
+                        // positive, so newestAppleVersion and newestFdVersion keep their values.
+                        Version appleVersion = ParseVersion(downloadIni.GetString(valueKey, "version", string.Empty));
                         Version fdVersion = ParseVersion(_dicLatestiOSVersion.ContainsKey(valueKey) ? _dicLatestiOSVersion[valueKey] : string.Empty);
 
                         try
                         {
-                            if (temp0.CompareTo(appleVersion) < 0)
+                            if (newestAppleVersion.CompareTo(appleVersion) < 0)
                             {
-                                temp0 = appleVersion;
+                                newestAppleVersion = appleVersion;
                             }
                         }
                         catch (Exception) { }
 
                         try
                         {
-                            if (temp1.CompareTo(fdVersion) < 0)
+                            if (newestFdVersion.CompareTo(fdVersion) < 0)
                             {
-                                temp1 = fdVersion;
+                                newestFdVersion = fdVersion;
                             }
                         }
                         catch (Exception) { }
@@ -1810,12 +1808,12 @@ namespace IosSoftwareManager.viewModel
                         // the approved entry from IOSFile.ini is used.
                         if (((!OnlyDownloadFDApprovedRelease) && DownloadStation)|| (!DistributionOnlyDownloadFDApprovedRelease && !DownloadStation))
                         {
-                            valueElement.IpswName = ini0.GetString(valueKey, "ipsw", string.Empty);
-                            valueElement.IpswUrl = ini0.GetString(valueKey, "url", string.Empty);
+                            valueElement.IpswName = downloadIni.GetString(valueKey, "ipsw", string.Empty);
+                            valueElement.IpswUrl = downloadIni.GetString(valueKey, "url", string.Empty);
                             valueElement.Version = appleVersion;
                             try
                             {
-                                valueElement.Size = Convert.ToDouble(ini0.GetString(valueKey, "size", "0"));
+                                valueElement.Size = Convert.ToDouble(downloadIni.GetString(valueKey, "size", "0"));
                             }
                             catch (Exception) { valueElement.Size = 0; }
                         }
@@ -1828,11 +1826,11 @@ namespace IosSoftwareManager.viewModel
                             {
                                 // When the approved file is the same as the vendor file, the
                                 // vendor size is reused.
-                                if (string.Compare(valueElement.IpswName, ini0.GetString(valueKey, "ipsw", string.Empty), true) == 0)
+                                if (string.Compare(valueElement.IpswName, downloadIni.GetString(valueKey, "ipsw", string.Empty), true) == 0)
                                 {
                                     try
                                     {
-                                        valueElement.Size = Convert.ToDouble(ini0.GetString(valueKey, "size", "0"));
+                                        valueElement.Size = Convert.ToDouble(downloadIni.GetString(valueKey, "size", "0"));
                                     }
                                     catch (Exception) { valueElement.Size = 0; }
                                 }
@@ -1864,24 +1862,24 @@ namespace IosSoftwareManager.viewModel
                             }
                         }
                         
-                        string _tempStr = _dicDmg.ContainsKey(valueKey) ? _dicDmg[valueKey] : string.Empty;
-                        if (!string.IsNullOrEmpty(_tempStr))
+                        string dmgName = _dicDmg.ContainsKey(valueKey) ? _dicDmg[valueKey] : string.Empty;
+                        if (!string.IsNullOrEmpty(dmgName))
                         {
-                            valueElement.DmgName.Add(_tempStr);
+                            valueElement.DmgName.Add(dmgName);
                         }
                         List<string> list_extraDmg = new List<string>();
-                        foreach (var _ee in _dicDmgExtra)
+                        foreach (var extraEntry in _dicDmgExtra)
                         {
                             // Extra-dmg keys look like "<identifier>_extra..."; the part before
                             // "_extra" must equal this identifier, ignoring case.
-                            string[] arr_ee = _ee.Key.Split(new string[] { "_extra" }, StringSplitOptions.None);
-                            if (arr_ee.Length > 1)
+                            string[] keyParts = extraEntry.Key.Split(new string[] { "_extra" }, StringSplitOptions.None);
+                            if (keyParts.Length > 1)
                             {
-                                if (string.Compare(arr_ee[0], valueKey, true) == 0)
+                                if (string.Compare(keyParts[0], valueKey, true) == 0)
                                 {
-                                    if (!(list_extraDmg.Contains(_ee.Value)))
+                                    if (!(list_extraDmg.Contains(extraEntry.Value)))
                                     {
-                                        list_extraDmg.Add(_ee.Value);
+                                        list_extraDmg.Add(extraEntry.Value);
                                     }
                                 }
                             }
@@ -1898,22 +1896,22 @@ namespace IosSoftwareManager.viewModel
                         }
 
                         valueElement.lastIpsw = _dicLastIpsw.ContainsKey(valueKey) ? _dicLastIpsw[valueKey] : string.Empty;
-                        string _tempStr1 = _dicLastDmg.ContainsKey(valueKey) ? _dicLastDmg[valueKey] : string.Empty;
-                        if (!string.IsNullOrEmpty(_tempStr1))
+                        string lastDmgName = _dicLastDmg.ContainsKey(valueKey) ? _dicLastDmg[valueKey] : string.Empty;
+                        if (!string.IsNullOrEmpty(lastDmgName))
                         {
-                            valueElement.lastDmg.Add(_tempStr1);
+                            valueElement.lastDmg.Add(lastDmgName);
                         }
                         List<string> list_extraDmg2 = new List<string>();
-                        foreach (var _ff in _dicLastDmgExtra)
+                        foreach (var extraEntry in _dicLastDmgExtra)
                         {
-                            string[] arr_ff = _ff.Key.Split(new string[] { "_extra" }, StringSplitOptions.None);
-                            if (arr_ff.Length > 1)
+                            string[] keyParts = extraEntry.Key.Split(new string[] { "_extra" }, StringSplitOptions.None);
+                            if (keyParts.Length > 1)
                             {
-                                if (string.Compare(arr_ff[0], valueKey, true) == 0)
+                                if (string.Compare(keyParts[0], valueKey, true) == 0)
                                 {
-                                    if (!(list_extraDmg2.Contains(_ff.Value)))
+                                    if (!(list_extraDmg2.Contains(extraEntry.Value)))
                                     {
-                                        list_extraDmg2.Add(_ff.Value);
+                                        list_extraDmg2.Add(extraEntry.Value);
                                     }
                                 }
                             }
@@ -1931,16 +1929,16 @@ namespace IosSoftwareManager.viewModel
                         // Downloaded dmgs are read from [dmg], then [dmg2], [dmg3] and so on,
                         // stopping at the first empty entry, so a gap hides later sections.
                         valueElement.downloadedDmg.Add(ini.GetString("dmg", valueKey, string.Empty));
-                        int tempi = 2;
+                        int dmgSectionIndex = 2;
                         while (true)
                         {
-                            String tempStr2 = ini.GetString("dmg" + tempi.ToString(), valueKey, string.Empty);
-                            if(string.IsNullOrEmpty(tempStr2))
+                            String downloadedDmgName = ini.GetString("dmg" + dmgSectionIndex.ToString(), valueKey, string.Empty);
+                            if(string.IsNullOrEmpty(downloadedDmgName))
                             {
                                 break;
                             }
-                            valueElement.downloadedDmg.Add(tempStr2);
-                            tempi++;
+                            valueElement.downloadedDmg.Add(downloadedDmgName);
+                            dmgSectionIndex++;
                         }
                         valueElement.downloadedIpsw = ini.GetString("ipsw", valueKey, string.Empty);
                         
@@ -1962,7 +1960,7 @@ namespace IosSoftwareManager.viewModel
                             valueElement.States_check = model.states_check.downloaded;
                             // The presence result is written back to ios_download.ini as status 30
                             // or 0.
-                            ini0.WriteValue(valueKey, "status", 30);
+                            downloadIni.WriteValue(valueKey, "status", 30);
                         }
                         else
                         {
@@ -1985,7 +1983,7 @@ namespace IosSoftwareManager.viewModel
                             {
                                 valueElement.States_check = model.states_check.Closed;
                             }
-                            ini0.WriteValue(valueKey, "status", 0);
+                            downloadIni.WriteValue(valueKey, "status", 0);
                         }
 
                         // Anything other than "Yes" (ignoring case) counts as unchecked.
@@ -2004,15 +2002,15 @@ namespace IosSoftwareManager.viewModel
                         string PriorityStr = ini.GetString("priority", valueKey, "");
                         if (string.Compare(PriorityStr, "Normal", true) == 0)
                         {
-                            valueElement.Priority = 1;
+                            valueElement.Priority = (int)priority.Normal;
                         }
                         else if (string.Compare(PriorityStr, "High", true) == 0)
                         {
-                            valueElement.Priority = 2;
+                            valueElement.Priority = (int)priority.High;
                         }
                         else if (string.Compare(PriorityStr, "Low", true) == 0)
                         {
-                            valueElement.Priority = 0;
+                            valueElement.Priority = (int)priority.Low;
                         }
                         IpswList.Add(valueElement);
                         valueElement.PropertyChanged += Item_PropertyChanged;
@@ -2044,8 +2042,8 @@ namespace IosSoftwareManager.viewModel
                         SetStartWizrdDict(_StartWizard, item);
                     }
                     // 20230330 : 改變最新資訊，以抓滑鼠滑入時的訊息
-                    LatestAppleVersion = temp0.ToString();
-                    LatestFDVersion = temp1.ToString();
+                    LatestAppleVersion = newestAppleVersion.ToString();
+                    LatestFDVersion = newestFdVersion.ToString();
                 }
             }
             catch (Exception ea)
@@ -2707,45 +2705,43 @@ namespace IosSoftwareManager.viewModel
             {
                 ui_utillity.logIt("Do RecordItemStatus");
                 IosSoftwareManager.model.IniFile ini = new IosSoftwareManager.model.IniFile(_ipswIni);
-                IosSoftwareManager.model.IniFile ini2 = new IosSoftwareManager.model.IniFile(_iosOrderIni);
 
-                int num = IpswList.Count;
-                for (int i = 0; i < num; i++)
+                int count = IpswList.Count;
+                for (int i = 0; i < count; i++)
                 {
                     if (IpswList[i] != null)
                     {
-                        string ida = IpswList[i].identifier;
+                        string identifier = IpswList[i].identifier;
                         bool isCheck = IpswList[i].IsCheck;
                         priority priority_x;
-                        if (IpswList[i].Priority == 2) { priority_x = model.priority.High; }
-                        else if (IpswList[i].Priority == 1 ) { priority_x = model.priority.Normal; }
+                        if (IpswList[i].Priority == (int)model.priority.High) { priority_x = model.priority.High; }
+                        else if (IpswList[i].Priority == (int)model.priority.Normal ) { priority_x = model.priority.Normal; }
                         else  { priority_x = model.priority.Low; }
-                        string _tempStr = ida.Trim();
-                        if (_diciOSModelName.ContainsKey(_tempStr))
+                        string key = identifier.Trim();
+                        if (_diciOSModelName.ContainsKey(key))
                         {
-                            string value_tempStr = _tempStr;
-                            if (!string.IsNullOrEmpty(value_tempStr))
+                            if (!string.IsNullOrEmpty(key))
                             {
                                 if (isCheck)
                                 {
-                                    ini.WriteValue("checkbox", value_tempStr, "Yes");
+                                    ini.WriteValue("checkbox", key, "Yes");
                                 }
                                 else
                                 {
-                                    ini.WriteValue("checkbox", value_tempStr, "No");
+                                    ini.WriteValue("checkbox", key, "No");
                                 }
 
                                 if (priority_x == model.priority.High)
                                 {
-                                    ini.WriteValue("priority", value_tempStr, "High");
+                                    ini.WriteValue("priority", key, "High");
                                 }
                                 else if (priority_x == model.priority.Normal)
                                 {
-                                    ini.WriteValue("priority", value_tempStr, "Normal");
+                                    ini.WriteValue("priority", key, "Normal");
                                 }
                                 else if (priority_x == model.priority.Low)
                                 {
-                                    ini.WriteValue("priority", value_tempStr, "Low");
+                                    ini.WriteValue("priority", key, "Low");
                                 }
                             }
                         }
@@ -2890,7 +2886,7 @@ namespace IosSoftwareManager.viewModel
                 TotalDownloadQueue.Add(item);
                 List_RemainFiles.Add(item);
 
-                foreach (var _oo_group in PriorityQueue)
+                foreach (var bucket in PriorityQueue)
                 {
                     int itemIndex;
                     // Priorities map directly to bucket keys 0, 1 and 2, which doSaveAll creates
@@ -2898,10 +2894,10 @@ namespace IosSoftwareManager.viewModel
                     if(item.Priority == 2) { itemIndex = 2; }
                     else if(item.Priority == 1) { itemIndex = 1; }
                     else { itemIndex = 0; }
-                    if (itemIndex == _oo_group.Key)
+                    if (itemIndex == bucket.Key)
                     {
-                        ui_utillity.logIt(string.Format("put {0} to numer {1} queue", item.IpswName, _oo_group.Key.ToString()));
-                        PriorityQueue[_oo_group.Key].Add(item);
+                        ui_utillity.logIt(string.Format("put {0} to numer {1} queue", item.IpswName, bucket.Key.ToString()));
+                        PriorityQueue[bucket.Key].Add(item);
 
                         // 20230303 : 排除重複的下載
                         ipswPoolForAvoidRepeatTask.Add(item.IpswName);
@@ -3647,35 +3643,32 @@ namespace IosSoftwareManager.viewModel
 
         private void SelectAll()
         {
-            foreach (object v in IpswList_Display)
+            foreach (VM_ipswItem item in IpswList_Display)
             {
-                VM_ipswItem _valueElement = (VM_ipswItem)v;
-                _valueElement.IsCheck = true;
+                item.IsCheck = true;
             }
         }
 
         private void DeSelectAll()
         {
-            foreach (object v in IpswList_Display)
+            foreach (VM_ipswItem item in IpswList_Display)
             {
-                VM_ipswItem _valueElement = (VM_ipswItem)v;
-                _valueElement.IsCheck = false;
+                item.IsCheck = false;
             }
         }
         private void ResetSelection()
         {
-            foreach (object v in IpswList_Display)
+            foreach (VM_ipswItem item in IpswList_Display)
             {
                 
-                VM_ipswItem _valueElement = (VM_ipswItem)v;
                 // 20221229 : add outdate check
-                if (_valueElement.States_check == states_check.downloaded || _valueElement.States_check == states_check.outDate)
+                if (item.States_check == states_check.downloaded || item.States_check == states_check.outDate)
                 {
-                    _valueElement.IsCheck = true;
+                    item.IsCheck = true;
                 }
                 else
                 {
-                    _valueElement.IsCheck = false;
+                    item.IsCheck = false;
                 }
             }
         }
@@ -3715,22 +3708,22 @@ namespace IosSoftwareManager.viewModel
             // ", " and sizes added. An entry with a suffix but no later match is not added back.
             for (int i = 0; i < _listRepeat.Count; i++)
             {
-                var _i = _listRepeat.ElementAt(i);
+                var firstItem = _listRepeat.ElementAt(i);
 
                 for (int j = i + 1; j < _listRepeat.Count; j++)
                 {
                     if ((_listRepeat.ElementAt(i).ModelGroup).SequenceEqual(_listRepeat.ElementAt(j).ModelGroup) && !_listRepeat.ElementAt(i).Equals(_listRepeat.ElementAt(j)))
                     {
                         var item = _listRepeat.ElementAt(j);
-                        if (_i.IpswName != item.IpswName)
+                        if (firstItem.IpswName != item.IpswName)
                         {
-                            _i.IpswName = _i.IpswName + ", " + item.IpswName;
-                            _i.IpswUrl = _i.IpswUrl;
-                            _i.Size = _i.Size + item.Size;
+                            firstItem.IpswName = firstItem.IpswName + ", " + item.IpswName;
+                            firstItem.IpswUrl = firstItem.IpswUrl;
+                            firstItem.Size = firstItem.Size + item.Size;
                         }
-                        if (!_repeatedItem.Contains(_i))
+                        if (!_repeatedItem.Contains(firstItem))
                         {
-                            _repeatedItem.Add(_i);
+                            _repeatedItem.Add(firstItem);
                         }
                     }
                 }
@@ -3760,28 +3753,28 @@ namespace IosSoftwareManager.viewModel
                         string fileName = Path.GetFileName(file);
                         // An ipsw is matched first to vendor data, then to approved data by exact
                         // name.
-                        var _vv = _diciOSDownloadIni.FirstOrDefault(kv => string.Compare(kv.Value.ipsw, fileName, true) == 0);
-                        if (!_vv.Equals(default(KeyValuePair<string, iOSDownloadIniObject>)))
+                        var vendorEntry = _diciOSDownloadIni.FirstOrDefault(kv => string.Compare(kv.Value.ipsw, fileName, true) == 0);
+                        if (!vendorEntry.Equals(default(KeyValuePair<string, iOSDownloadIniObject>)))
                         {
                             // An entry whose version does not parse is left out, like the approved ones below.
                             try
                             {
-                                versions.Add(new Tuple<Version, string, string>(Version.Parse(_vv.Value.version), _vv.Key, file));
+                                versions.Add(new Tuple<Version, string, string>(Version.Parse(vendorEntry.Value.version), vendorEntry.Key, file));
                             }
                             catch (Exception ea) { }
                         }
                         else
                         {
-                            var _vvv = _dicIpsw.FirstOrDefault(x => x.Value == fileName);
-                            if (!_vvv.Equals(default(KeyValuePair<string, string>)))
+                            var approvedEntry = _dicIpsw.FirstOrDefault(x => x.Value == fileName);
+                            if (!approvedEntry.Equals(default(KeyValuePair<string, string>)))
                             {
-                                string _key = _vvv.Key;
-                                string _vvvv = _dicLatestiOSVersion.ContainsKey(_key) ? _dicLatestiOSVersion[_key] : string.Empty;
-                                if (!string.IsNullOrEmpty(_vvvv))
+                                string _key = approvedEntry.Key;
+                                string versionText = _dicLatestiOSVersion.ContainsKey(_key) ? _dicLatestiOSVersion[_key] : string.Empty;
+                                if (!string.IsNullOrEmpty(versionText))
                                 {
                                     try
                                     {
-                                        Version _version = Version.Parse(_vvvv);
+                                        Version _version = Version.Parse(versionText);
                                         versions.Add(new Tuple<Version, string, string>(_version, _key, file));
                                     }
                                     catch (Exception ea) { }
@@ -3791,77 +3784,78 @@ namespace IosSoftwareManager.viewModel
                     }
                     else if (string.Compare(Path.GetExtension(file), ".dmg", true) == 0 || string.Compare(Path.GetExtension(file), ".aea", true) == 0)
                     {
-                        int type1 = 0;
+                        int versionSource = 0;
 
                         string fileName = Path.GetFileName(file);
-                        var _vv = _dicDmg.FirstOrDefault(x => x.Value == fileName);
-                        if (_vv.Equals(default(KeyValuePair<string, string>)))
+                        var dmgEntry = _dicDmg.FirstOrDefault(x => x.Value == fileName);
+                        if (dmgEntry.Equals(default(KeyValuePair<string, string>)))
                         {
-                            _vv = _dicDmgExtra.FirstOrDefault(x => x.Value == fileName);
+                            dmgEntry = _dicDmgExtra.FirstOrDefault(x => x.Value == fileName);
                         }
 
                         // A dmg's version source depends on where its name was found. Current maps
-                        // use approved versions (type 0), previous maps use v2 versions (type 1),
-                        // and download records use the latest vendor version (type 2).
-                        if (_vv.Equals(default(KeyValuePair<string, string>)))
+                        // use approved versions (versionSource 0), previous maps use v2 versions
+                        // (versionSource 1), and download records use the latest vendor version
+                        // (versionSource 2).
+                        if (dmgEntry.Equals(default(KeyValuePair<string, string>)))
                         {
-                            _vv = _dicLastDmg.FirstOrDefault(x => x.Value == fileName);
-                            if (!_vv.Equals(default(KeyValuePair<string, string>)))
+                            dmgEntry = _dicLastDmg.FirstOrDefault(x => x.Value == fileName);
+                            if (!dmgEntry.Equals(default(KeyValuePair<string, string>)))
                             {
-                                type1 = 1;
+                                versionSource = 1;
                             }
                         }
 
-                        if (_vv.Equals(default(KeyValuePair<string, string>)))
+                        if (dmgEntry.Equals(default(KeyValuePair<string, string>)))
                         {
-                            _vv = _dicLastDmgExtra.FirstOrDefault(x => x.Value == fileName);
-                            if (!_vv.Equals(default(KeyValuePair<string, string>)))
+                            dmgEntry = _dicLastDmgExtra.FirstOrDefault(x => x.Value == fileName);
+                            if (!dmgEntry.Equals(default(KeyValuePair<string, string>)))
                             {
-                                type1 = 1;
+                                versionSource = 1;
                             }
                         }
 
                         // downloaded_dmg
-                        if (_vv.Equals(default(KeyValuePair<string, string>)))
+                        if (dmgEntry.Equals(default(KeyValuePair<string, string>)))
                         {                                        
-                            _vv = _dicIpswIni_dmg.FirstOrDefault(x => x.Value == fileName);
-                            if (!_vv.Equals(default(KeyValuePair<string, string>)))
+                            dmgEntry = _dicIpswIni_dmg.FirstOrDefault(x => x.Value == fileName);
+                            if (!dmgEntry.Equals(default(KeyValuePair<string, string>)))
                             {
-                                type1 = 2;
+                                versionSource = 2;
                             }
                         }                        
-                        if (_vv.Equals(default(KeyValuePair<string, string>)))
+                        if (dmgEntry.Equals(default(KeyValuePair<string, string>)))
                         {
-                            _vv = _dicIpswIni_dmg2.FirstOrDefault(x => x.Value == fileName);
-                            if (!_vv.Equals(default(KeyValuePair<string, string>)))
+                            dmgEntry = _dicIpswIni_dmg2.FirstOrDefault(x => x.Value == fileName);
+                            if (!dmgEntry.Equals(default(KeyValuePair<string, string>)))
                             {
-                                type1 = 2;
+                                versionSource = 2;
                             }
                         }
-                        if (!_vv.Equals(default(KeyValuePair<string, string>)))
+                        if (!dmgEntry.Equals(default(KeyValuePair<string, string>)))
                         {
                             // The extra-key suffix is stripped to get back the model identifier.
-                            string key = _vv.Key.Replace("_extra_1", "");
+                            string key = dmgEntry.Key.Replace("_extra_1", "");
 
-                            string _vvvv = string.Empty;
-                            if (type1 == 0)
+                            string versionText = string.Empty;
+                            if (versionSource == 0)
                             {
-                                _vvvv = _dicLatestiOSVersion.ContainsKey(key) ? _dicLatestiOSVersion[key] : string.Empty;
+                                versionText = _dicLatestiOSVersion.ContainsKey(key) ? _dicLatestiOSVersion[key] : string.Empty;
                             }                                
-                            else if (1 == type1)
+                            else if (1 == versionSource)
                             {
-                                _vvvv = _dicv2_iOSVersion.ContainsKey(key) ? _dicv2_iOSVersion[key] : string.Empty;
+                                versionText = _dicv2_iOSVersion.ContainsKey(key) ? _dicv2_iOSVersion[key] : string.Empty;
                             }
                             else
                             {
-                                _vvvv = LatestAppleVersion;
+                                versionText = LatestAppleVersion;
                             }
 
-                            if (!string.IsNullOrEmpty(_vvvv))
+                            if (!string.IsNullOrEmpty(versionText))
                             {
                                 try
                                 {
-                                    Version _version = Version.Parse(_vvvv);
+                                    Version _version = Version.Parse(versionText);
                                     versions.Add(new Tuple<Version, string, string>(_version, key, file));
                                 }
                                 catch (Exception ea) { }
@@ -3982,9 +3976,9 @@ namespace IosSoftwareManager.viewModel
                     bool category = false, priority = false, status = false, version = false, modelGroup = false;
                     foreach (KeyValuePair<String, Object> kv in Vm_PrefrencePanelGroup.vm_category.SelectedItems)
                     {
-                        IosSoftwareManager.model.category _IosTool;
-                        Enum.TryParse(kv.Key, out _IosTool);
-                        if (item.Category == _IosTool)
+                        IosSoftwareManager.model.category selectedCategory;
+                        Enum.TryParse(kv.Key, out selectedCategory);
+                        if (item.Category == selectedCategory)
                         {
                             category = true;
                             break;
