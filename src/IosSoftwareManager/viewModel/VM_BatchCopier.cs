@@ -151,8 +151,7 @@ namespace IosSoftwareManager.viewModel
                 _remainTime = value;
                 // Whole hours include the days, so 90000 seconds (25 h) shows as "25:00:00".
                 var ts = TimeSpan.FromSeconds(value);
-                string info = string.Format("{0:D2}:{1:D2}:{2:D2}", (int)ts.TotalHours, ts.Minutes, ts.Seconds);
-                RemainTime_display = info;
+                RemainTime_display = string.Format("{0:D2}:{1:D2}:{2:D2}", (int)ts.TotalHours, ts.Minutes, ts.Seconds);
             }
         }
         
@@ -228,7 +227,7 @@ namespace IosSoftwareManager.viewModel
 
         /// <summary>
         /// Sums Size over IpswList for the ticked families, counting only items whose
-        /// CheckBox_Color casts to 0. With no family ticked the result is 0 and the list is not
+        /// CheckBox_Color is Blue. With no family ticked the result is 0 and the list is not
         /// read.
         /// </summary>
         private double CaculateSelectedSize()
@@ -240,7 +239,7 @@ namespace IosSoftwareManager.viewModel
                 {
                     // Items with any other CheckBox_Color value are left out of the total whatever
                     // their category.
-                    if((int)item.CheckBox_Color == 0)
+                    if(item.CheckBox_Color == checkBox_Color.Blue)
                     {
                         if (IsIphoneCheck && item.Category == category.iPhone)
                         {

@@ -95,8 +95,7 @@ namespace IosSoftwareManager.viewModel
 
         private string TranslatePrioritySet(string input)
         {
-            string translateWord = (string)System.Windows.Application.Current.TryFindResource(input) ?? input;
-            return translateWord;
+            return (string)System.Windows.Application.Current.TryFindResource(input) ?? input;
         }
 
         private checkBox_Color _checkBox_Color;

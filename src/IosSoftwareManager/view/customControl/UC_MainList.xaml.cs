@@ -18,7 +18,7 @@ namespace IosSoftwareManager.view.customControl
         /// ascending. One flag is shared by all columns, so clicking a different header continues
         /// the alternation instead of starting fresh.
         /// </summary>
-        bool transfer=false;
+        bool sortAscending=false;
         public UC_MainList()
         {
             InitializeComponent();
@@ -64,7 +64,7 @@ namespace IosSoftwareManager.view.customControl
                     // rows once; the rebuild below then runs a second time. The flag flips after
                     // the assignment, so that nested rebuild sees an empty sortBy and does not
                     // sort again.
-                    if (transfer)
+                    if (sortAscending)
                     {
                         // An unrecognised button name leaves the order unchanged but still flips
                         // the direction flag.
@@ -76,7 +76,7 @@ namespace IosSoftwareManager.view.customControl
                         else if (sortBy == "button_Size") ListSource = ListSource.OrderBy(a => a.Size).ToList();
                         else if (sortBy == "button_Priority") ListSource = ListSource.OrderBy(a => a.Priority).ToList();
                         else if (sortBy == "button_Status") ListSource = ListSource.OrderBy(a => a.States_check).ToList();
-                        transfer = false;
+                        sortAscending = false;
                     }
                     else
                     {
@@ -88,7 +88,7 @@ namespace IosSoftwareManager.view.customControl
                         else if (sortBy == "button_Size") ListSource = ListSource.OrderByDescending(a => a.Size).ToList();
                         else if (sortBy == "button_Priority") ListSource = ListSource.OrderByDescending(a => a.Priority).ToList();
                         else if (sortBy == "button_Status") ListSource = ListSource.OrderByDescending(a => a.States_check).ToList();
-                        transfer = true;
+                        sortAscending = true;
                     }
                 }
 
