@@ -2306,22 +2306,22 @@ namespace IosSoftwareManager.viewModel
         /// </summary>
         bool checkOldDmgfileExist(string dmgPath, List<string> lastDmg)
         {
-            bool isOldIpswExist = false;
+            bool isOldDmgExist = false;
             try
             { 
                 for (int i = 0; i < lastDmg.Count; i++)
                 {
                     if (!string.IsNullOrEmpty(lastDmg[i]))
                     {
-                        isOldIpswExist = File.Exists(Path.Combine(dmgPath, lastDmg[i]));
-                        if (!isOldIpswExist)
+                        isOldDmgExist = File.Exists(Path.Combine(dmgPath, lastDmg[i]));
+                        if (!isOldDmgExist)
                         {
                             break;
                         }
                     }
                 }
-            }catch (Exception ea) { isOldIpswExist = false; }
-            return isOldIpswExist;
+            }catch (Exception ea) { isOldDmgExist = false; }
+            return isOldDmgExist;
         }
 
         bool checkFileExist(string dmgPath, VM_ipswItem item)
@@ -2891,8 +2891,8 @@ namespace IosSoftwareManager.viewModel
                     int itemIndex;
                     // Priorities map directly to bucket keys 0, 1 and 2, which doSaveAll creates
                     // from the priority enum.
-                    if(item.Priority == 2) { itemIndex = 2; }
-                    else if(item.Priority == 1) { itemIndex = 1; }
+                    if(item.Priority == (int)model.priority.High) { itemIndex = 2; }
+                    else if(item.Priority == (int)model.priority.Normal) { itemIndex = 1; }
                     else { itemIndex = 0; }
                     if (itemIndex == bucket.Key)
                     {
@@ -3869,30 +3869,30 @@ namespace IosSoftwareManager.viewModel
                 versionList.Reverse();
 
                 IosSoftwareManager.model.IniFile ini4 = new IosSoftwareManager.model.IniFile(_ipswIni);
-                List<string> downloadConstraitsArray = ini4.GetSectionValuesAsList("checkbox")
+                List<string> checkedModels = ini4.GetSectionValuesAsList("checkbox")
                                                 .Where(kv => string.Compare(kv.Value,"Yes",true) == 0)
                                                 .Select(kvp => kvp.Key).ToList();
                 foreach(var version in versionList)
                 {
-                    List<string> arrayOfDownloadComplete = new List<string>();
+                    List<string> modelsOfVersion = new List<string>();
                     try
                     {
-                        List<string> _restrictions = _diciOSDownloadIni.Where(kv => kv.Value.version == version.ToString()).Select(kv => kv.Key).ToList();
-                        if (_restrictions != null && _restrictions.Count > 0)
+                        List<string> vendorModels = _diciOSDownloadIni.Where(kv => kv.Value.version == version.ToString()).Select(kv => kv.Key).ToList();
+                        if (vendorModels != null && vendorModels.Count > 0)
                         {
-                            arrayOfDownloadComplete = arrayOfDownloadComplete.Concat(_restrictions).Distinct().ToList();
+                            modelsOfVersion = modelsOfVersion.Concat(vendorModels).Distinct().ToList();
                         }
 
-                        List<string> _restrictions2 = _dicLatestiOSVersion.Where(kv => kv.Value == version.ToString()).Select(kv => kv.Key).ToList();
-                        if (_restrictions2 != null && _restrictions2.Count > 0)
+                        List<string> approvedModels = _dicLatestiOSVersion.Where(kv => kv.Value == version.ToString()).Select(kv => kv.Key).ToList();
+                        if (approvedModels != null && approvedModels.Count > 0)
                         {
-                            arrayOfDownloadComplete = arrayOfDownloadComplete.Concat(_restrictions2).Distinct().ToList();
+                            modelsOfVersion = modelsOfVersion.Concat(approvedModels).Distinct().ToList();
                         }
 
-                        List<string> _restrictions3 = _dicv2_iOSVersion.Where(kv => kv.Value == version.ToString()).Select(kv => kv.Key).ToList();
-                        if (_restrictions3 != null && _restrictions3.Count > 0)
+                        List<string> v2Models = _dicv2_iOSVersion.Where(kv => kv.Value == version.ToString()).Select(kv => kv.Key).ToList();
+                        if (v2Models != null && v2Models.Count > 0)
                         {
-                            arrayOfDownloadComplete = arrayOfDownloadComplete.Concat(_restrictions3).Distinct().ToList();
+                            modelsOfVersion = modelsOfVersion.Concat(v2Models).Distinct().ToList();
                         }
                     }
                     catch (Exception ea) { }
@@ -3901,7 +3901,7 @@ namespace IosSoftwareManager.viewModel
                     try
                     {
                         // Counts the models of this version that are checked in ipsw.ini.
-                        haveFilesCount = arrayOfDownloadComplete.Intersect(downloadConstraitsArray).Count();
+                        haveFilesCount = modelsOfVersion.Intersect(checkedModels).Count();
                     }
                     catch (Exception ea) { }
 
@@ -3915,7 +3915,7 @@ namespace IosSoftwareManager.viewModel
                         catch (Exception ea) { }                        
                     }
 
-                    VersionsOnPC.Add(string.Format("{0}  ({1} of {2})  {3}", version, haveFilesCount, arrayOfDownloadComplete.Count, ui_utillity.sizeToGBDisplay(fileSize)));
+                    VersionsOnPC.Add(string.Format("{0}  ({1} of {2})  {3}", version, haveFilesCount, modelsOfVersion.Count, ui_utillity.sizeToGBDisplay(fileSize)));
                 }                
             }
             catch (Exception ea)

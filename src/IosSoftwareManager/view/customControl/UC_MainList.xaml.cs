@@ -95,22 +95,22 @@ namespace IosSoftwareManager.view.customControl
                 // Rows are recreated from scratch each time, so any state held only by the old row
                 // controls is lost.
                 gd_listItems.Children.Clear();
-                // Despite its name, this is true when the previous row was shaded; rows 0, 2, 4…
-                // get changeFiledColor, giving alternating row colours.
-                bool firstItem = false;
-                foreach (VM_ipswItem list in ListSource)
+                // True when the previous row was shaded; rows 0, 2, 4… get changeFiledColor,
+                // giving alternating row colours.
+                bool previousShaded = false;
+                foreach (VM_ipswItem item in ListSource)
                 {
                     Ipsw_item ipsw_listItem = new Ipsw_item();
-                    ipsw_listItem.DataContext = list;
+                    ipsw_listItem.DataContext = item;
 
-                    if (firstItem)
+                    if (previousShaded)
                     {
-                        firstItem = false;
+                        previousShaded = false;
                     }
                     else
                     {
                         ipsw_listItem.changeFiledColor();
-                        firstItem = true;
+                        previousShaded = true;
                     }
                     gd_listItems.Children.Add(ipsw_listItem);
                 }
